@@ -1,0 +1,9 @@
+using System.Collections.ObjectModel;
+using OCCommon.Services.Remoting.Types.Dto;
+
+namespace OCApplication.Collections
+{
+    internal class RegionCollection : ObservableCollection<RegionDto>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.ObjectModel;
+using OCApplication.Dialogs.Types;
+using OCApplication.Controls;
+
+namespace OCApplication.Collections
+{
+    internal class ThresholdItemCollection : ObservableCollection<ThresholdItemControl>
+    {
+
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+using Dranetia.Phoenix.Common.Themes;
+
+namespace OCApplication.Controls
+{
+    internal class HighVisibilityControl : ContentControl
+    {
+        public HighVisibilityControl()
+        {
+            ThemeHelper.AddMergedDictionaries(this.Resources, System.UriKind.Relative, "/Resources/ApplyHighVisibilityTheme.xaml");
+            this.Focusable = false;
+        }
+    }
+}

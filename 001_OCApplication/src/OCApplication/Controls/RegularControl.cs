@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+using Dranetia.Phoenix.Common.Themes;
+
+namespace OCApplication.Controls
+{
+    internal class RegularControl : ContentControl
+    {
+        public RegularControl()
+        {
+            ThemeHelper.AddMergedDictionaries(this.Resources, System.UriKind.Relative, "/Resources/ApplyRegularTheme.xaml");
+            this.Focusable = false;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace OCApplication.ViewModels
+{
+    internal class TopViewModel : BaseViewModel
+    {
+
+        public TopViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using NLog;
+using OCApplication.Events;
+using OCApplication.Events.Types;
+using OCApplication.Types;
+using Prism.Commands;
+using Prism.Events;
+using Prism.Regions;
+
+namespace OCApplication.ViewModels
+{
+    class BottomViewModel : BaseViewModel
+    {
+        private static readonly Logger Log = LogManager.GetCurrentClassLogger();
+
+        public DelegateCommand PrimaryCmd { get; }
+        public DelegateCommand SecondaryCmd { get; }
+
+        private string _version;
+        public string Version
+        {
+            get => _version;
+            set => SetProperty(ref _version, value);
+        }
+
+        private ushort _page;
+        public bool FirstScreen => _page == 0;
+        public string PrimaryText => FirstScreen ? "Continue" : "Done";
+        public string SecondaryText => FirstScreen ? string.Empty : "Back";
+
+        private WizardEventArgs _type;
+        public BottomViewModel()
+        {
+            PrimaryCmd = new DelegateCommand(OnPrimary, () => _type is { Can: true });
+            SecondaryCmd = new DelegateCommand(OnSecondary);
+
+            Aggregator.GetEvent<CanPrimaryEvent>().Subscribe(OnCanPrimaryEvent, ThreadOption.UIThread, true);
+            Aggregator.GetEvent<NavigateBack>().Subscribe(OnNavigateBack, ThreadOption.UIThread, true);
+
+            Version = Utils.GetExecutingAssembly().GetName().Version.ToString();
+        }
+
+        private void OnPrimary()
+        {
+            _page++;
+            Navigate();
+        }
+
+        private void OnSecondary()
+        {
+            _page--;
+            _type = null;
+            Navigate();
+        }
+
+        private void OnCanPrimaryEvent(WizardEventArgs type)
+        {
+            _type = type;
+            RaiseCanExecuteChanged();
+        }
+
+        private void OnNavigateBack() => OnSecondary();
+
+        protected override void RaiseCanExecuteChanged()
+        {
+            base.RaiseCanExecuteChanged();
+            PrimaryCmd.RaiseCanExecuteChanged();
+            SecondaryCmd.RaiseCanExecuteChanged();
+            RaisePropertyChanged(nameof(FirstScreen));
+            RaisePropertyChanged(nameof(PrimaryText));
+            RaisePropertyChanged(nameof(SecondaryText));
+        }
+
+        private void Navigate()
+        {
+            var parameters = new NavigationParameters { { nameof(WizardEventArgs), _type } };
+            _type = null;
+            RaiseCanExecuteChanged();
+
+            if(_page == 0)
+                RegionMgr.RequestNavigate("MainRegion", "LoginView", parameters);
+            else if(_page == 1)
+                RegionMgr.RequestNavigate("MainRegion", "ConfigView", parameters);
+            else if(_page == 2)
+            {
+                _page = 1;
+                if(_sharedObject != null)
+                {
+                    if(ShowDialog("Confirm", "Are you sure you would like to restart the system using the configured settings?"))
+                        _sharedObject.ServiceActions.Restart();
+                }
+                else
+                {
+                    Log.Error($"Unable to tell the windows service to restart with new settings, service incommunicado");
+                    ShowDialog("Failure",
+                        "Unable to communicate with the Windows service, please ensure it's running.");
+                }
+            }
+        }
+    }
+}

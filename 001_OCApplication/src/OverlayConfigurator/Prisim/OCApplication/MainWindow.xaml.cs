@@ -1,0 +1,21 @@
+using Prism.Regions;
+using System.Windows;
+using NLog;
+using OCApplication.Views;
+using Dranetia.Phoenix.Common.Dialogs;
+
+namespace OCApplication
+{
+    public partial class MainWindow : RegularWindow
+    {
+        public MainWindow(IRegionManager regionManager)
+        {
+            InitializeComponent();
+            LogManager.LoadConfiguration("NLog.config");
+            RegionManager.SetRegionManager(this, regionManager);
+            regionManager.RegisterViewWithRegion("TopRegion", typeof(TopView));
+            regionManager.RegisterViewWithRegion("MainRegion", typeof(LoginView));
+            regionManager.RegisterViewWithRegion("BottomRegion", typeof(BottomView));
+        }
+    }
+}

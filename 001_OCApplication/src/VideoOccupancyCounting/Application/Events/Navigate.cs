@@ -1,0 +1,6 @@
+using Prism.Events;
+
+namespace OCApplication.Events
+{
+	internal class NavigateBack : PubSubEvent { }
+}

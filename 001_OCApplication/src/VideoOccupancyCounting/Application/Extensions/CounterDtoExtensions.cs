@@ -1,0 +1,35 @@
+using OCApplication.Events.Types;
+using OCApplication.Models;
+using OCCommon.Extensions;
+using OCCommon.Services.Remoting.Types.Dto;
+using OCCommon.Services.Remoting.Types.ServiceActionTypes;
+using Prism.Events;
+
+namespace OCApplication.Extensions
+{
+	internal static class CounterDtoExtensions
+	{
+		public static CounterModel ToModel(this CounterDto dto)
+		{
+			CounterModel counter = null;
+
+			if (dto == null)
+			{
+				return counter;
+			}
+
+			var c = new CounterItem(dto.AnalyticId, dto.Name);
+			var d = new CameraItem
+			{
+				Host = dto.Camera?.Host,
+				Port = dto.Camera?.Port ?? 0,
+				Name = string.Empty,
+				VxDeviceId = dto.Camera?.VxDeviceId
+			};
+
+			counter = new CounterModel(c, d);
+
+			return counter;
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using OCCommon.Services.Remoting.Types.ServiceActionTypes;
+using OCApplication.Models;
+
+namespace OCApplication.Extensions
+{
+	internal static class LoginModelExtensions
+	{
+		public static VideoXpertItem ToVxItem(this LoginModel model)
+		{
+			var item = new VideoXpertItem
+			{
+				Host = model.Host,
+				Port = model.Port,
+				Username = model.Username,
+				Password = model.Password
+			};
+			return item;
+		}
+	}
+}

@@ -1,0 +1,24 @@
+using OCApplication.Models;
+using OCCommon.Services.Remoting.Types.Dto;
+using System.Security;
+
+namespace OCApplication.Extensions
+{
+	internal static class VideoXpertDtoExtensions
+	{
+		public static LoginModel ToLoginModel(this VideoXpertDto dto, bool password = false)
+		{
+			var model = new LoginModel
+			{
+				Host = dto.Host,
+				Port = (ushort)dto.Port,
+				Username = dto.Username
+			};
+			if (password)
+			{
+				model.Password = dto.Password;
+			}
+			return model;
+		}
+	}
+}

@@ -1,0 +1,20 @@
+namespace OCCommon.Services.VxSdk.Types
+{
+    public class Primitives
+    {
+        public enum DataSourceTypes
+        {
+            Unknown,
+            Video,
+            Audio,
+            Metadata
+        }
+
+        public enum States
+        {
+            Unknown,
+            Offline,
+            Online
+        }
+    }
+}

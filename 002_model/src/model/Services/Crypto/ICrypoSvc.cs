@@ -1,0 +1,10 @@
+using OCCommon.Services.ServiceFactory;
+
+namespace OCCommon.Services.Crypto
+{
+    public interface ICryptoSvc
+    {
+        string Decrypt(string input);
+        string Encrypt(string input);
+    }
+}

@@ -1,0 +1,30 @@
+namespace OCService.Services.DataStore.Types
+{
+	using AutoMapper;
+	using Entities;
+	using OCCommon.Services.Remoting.Types;
+	using OCCommon.Services.WebServer.Types;
+	using Dto = OCCommon.Services.Remoting.Types.Dto;
+
+	/// <summary>
+	/// AutoMapper region profile.
+	/// </summary>
+	internal class RegionProfile : Profile
+	{
+		#region Constructors
+
+		/// <summary>
+		/// Creates an instance of <see cref="RegionProfile"/>.
+		/// </summary>
+		public RegionProfile()
+		{
+			CreateMap<RegionEntity, Dto.RegionDto>();
+			CreateMap<ServiceActionTypes.RegionItem, Dto.RegionDto>();
+
+			CreateMap<Dto.RegionDto, RegionEntity>();
+			CreateMap<RegionEntity, Responses.RegionResp>();
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,79 @@
+namespace OCService.Services.DataStore.Types
+{
+	using System;
+	using System.IO;
+	using OCCommon.Types;
+
+	/// <summary>
+	/// Authentication service constant values.
+	/// </summary>
+	internal class Const
+	{
+		#region Public Fields
+
+		/// <summary>
+		/// The server host.
+		/// </summary>
+		public const string Host = @"localhost";
+
+		/// <summary>
+		/// Database username
+		/// </summary>
+		public const string Username = @"postgres";
+
+		/// <summary>
+		/// Database name
+		/// </summary>
+		public const string Database = @"occupancycounter";
+
+		/// <summary>
+		/// The encryption key.
+		/// </summary>
+		public const string EncryptionKey = @"<ENCRYPTION_KEY>";
+
+		#endregion
+
+		#region Public Properties
+
+		/// <summary>
+		/// The server port.
+		/// </summary>
+		public static readonly ushort Port = Properties.Settings.Default.PostgreSqlPort;
+
+		/// <summary>
+		/// The encryption SQL; the value is passed as parameter @p0.
+		/// </summary>
+		public static readonly string EncryptSqlFmt = @"SELECT PGP_SYM_ENCRYPT(@p0, '" + EncryptionKey + @"')::text";
+
+		/// <summary>
+		/// The decryption SQL; the value is passed as parameter @p0.
+		/// </summary>
+		public static readonly string DecryptSqlFtm = @"SELECT PGP_SYM_DECRYPT(@p0::bytea, '" + EncryptionKey + @"')::text";
+
+		/// <summary>
+		/// Postgres connection string.
+		/// </summary>
+		public static readonly string ConnString = $"Host={Host};Port={Port};Username={Username};Database={Database}";
+
+		/// <summary>
+		/// The path to the empty <see cref="Database"/> database.
+		/// </summary>
+		public static readonly string EmptyDatabasePath = Path.Combine(Utils.BaseDir(), @"Dependencies\Postgresql\database\empty.dump");
+
+		/// <summary>
+		/// The path to store <see cref="Database"/> database information.
+		/// </summary>
+		public static readonly string DataPath = Path.Combine(
+			Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+			Properties.Settings.Default.PostgreSqlRelDir);
+
+		/// <summary>
+		/// Database backup directory.
+		/// </summary>
+		public readonly string BackupDir = Path.Combine(
+			Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+			Properties.Settings.Default.DatabaseBackupRelDir);
+
+		#endregion
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace OCService.Services.DataStore.Types.Entities
+{
+    public interface IBaseEntity
+    {
+        Guid? Id { get; }
+    }
+}

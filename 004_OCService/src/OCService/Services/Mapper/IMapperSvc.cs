@@ -1,0 +1,9 @@
+using AutoMapper;
+
+namespace OCService.Services.Mapper
+{
+    public interface IMapperSvc
+    {
+        global::AutoMapper.Mapper Mapper { get; } // need to fully qualifier due to namespace
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace OCService.Services.WebServer
+{
+    internal interface IWebServerSvc
+    {
+        bool IsStarted { get; }
+        Task Start();
+        Task Stop();
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Threading.Tasks;
+using NLog;
+using Microsoft.Owin.Hosting;
+using OCCommon.Extensions;
+using OCService.Services.WebServer.Types;
+
+namespace OCService.Services.WebServer
+{
+    internal class WebServerSvc : IWebServerSvc
+    {
+        #region Privates
+
+        private static readonly Logger Log = LogManager.GetCurrentClassLogger();
+
+        private IDisposable _server;
+
+        #endregion
+
+        #region Interface
+
+        #region IsStarted
+
+        /// <inheritdoc />
+        public bool IsStarted => _server != null;
+
+        #endregion
+
+        #region Start
+
+        /// <inheritdoc />
+        public async Task Start()
+        {
+            if (IsStarted)
+            {
+                Log.Info("Attempted to Start, already started");
+
+                return;
+            }
+
+            var startupOptions = string.Format(Const.BaseUriFmt, Const.WebAppPort);
+
+            try
+            {
+                var tokenSrc = new System.Threading.CancellationTokenSource();
+                
+                tokenSrc.CancelAfter(System.TimeSpan.FromSeconds(5));
+                
+                _server = await Task.Run(() =>
+                {
+                    return WebApp.Start<Startup>(startupOptions);
+                }, tokenSrc.Token);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Threw while Start");
+            }
+        }
+        
+        #endregion
+
+        #region Stop
+
+        /// <inheritdoc />
+        public Task Stop()
+        {
+            if (!IsStarted)
+            {
+                Log.Info("Attempted to Stop, already stopped");
+
+                return Task.CompletedTask;
+            }
+
+            TskExtensions.RunSync(new Action(_server.Dispose));
+
+            _server = null;
+            
+            return Task.CompletedTask;
+        }
+
+        #endregion
+
+        #endregion
+    }
+}
