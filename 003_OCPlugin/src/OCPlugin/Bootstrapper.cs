@@ -1,5 +1,8 @@
 using NLog;
 using OCCommon;
+using OCPlugin.Services.InfoStore;
+using OCPlugin.Services.OCApi;
+using OCPlugin.Services.Pdk;
 using OCPlugin.Types;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -20,6 +23,12 @@ namespace OCPlugin {
 			ToolTipService.ShowDurationProperty.OverrideMetadata(
 				typeof(DependencyObject), new FrameworkPropertyMetadata(int.MaxValue));
 			AppDomain.CurrentDomain.UnhandledException += CurrentDomainUnhandledException;
+		}
+
+		protected override void RegisterTypes(IContainerRegistry containerRegistry) {
+			containerRegistry.RegisterSingleton<IOCApiSvc, OCApiSvc>();
+			containerRegistry.RegisterSingleton<IPdkSvc, PdkSvc>();
+			containerRegistry.RegisterSingleton<IInfoStoreSvc, InfoStoreSvc>();
 		}
 
 		protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog) {

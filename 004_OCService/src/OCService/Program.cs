@@ -22,7 +22,7 @@ namespace OCService
             InitializeComponent();
         }
 
-        public async Task OnStart()
+        public async Task OnStartDebug()
         {
             Log.Debug("Starting OccupancyServer in debug mode");
 
@@ -70,7 +70,7 @@ namespace OCService
 
             if (Debugger.IsAttached)
             {
-                TskExtensions.RunSync(new Func<Task>(services[0].OnStart));
+                TskExtensions.RunSync(new Func<Task>(services[0].OnStartDebug));
             }
             else
             {

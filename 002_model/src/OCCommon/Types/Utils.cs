@@ -32,7 +32,7 @@ namespace OCCommon.Types
             }
             
             public static string SerializeJson<T>(
-                T dataObject)
+                this T dataObject)
             {
                 string ret = null;
         
@@ -49,7 +49,7 @@ namespace OCCommon.Types
             }
         
             public static T DeserializeJson<T>(
-                string data)
+                this string data)
             {
                 var ret = default(T);
         

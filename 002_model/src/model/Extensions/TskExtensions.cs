@@ -18,7 +18,7 @@ namespace OCCommon.Extensions
             return Task.Factory.StartNew(() => action(), TaskCreationOptions.LongRunning);
         }
 
-        public static void RunSync(Task tsk)
+        public static void RunSync(this Task tsk)
         {
             Task.Run(async () => await tsk).Wait();
         }

@@ -6,6 +6,7 @@ using OCCommon.Types;
 using OCService.Services.DataStore;
 using OCService.Services.Mapper;
 using OCService.Services.WebServer.Types;
+using Const = OCService.Services.WebServer.Types.Const;
 using System;
 using System.Collections.Generic;
 using System.Net;

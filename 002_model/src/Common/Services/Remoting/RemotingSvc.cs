@@ -100,8 +100,8 @@ namespace OCCommon.Services.Remoting
                                 { "authorizedGroup", account.Value }
                             };
 
-                    var clientProvider = new BinaryClientFormatterSinkProvider(p, null);
-                    var serverProvider = new BinaryServerFormatterSinkProvider(p, null) {TypeFilterLevel = TypeFilterLevel.Full};
+                    var clientProvider = new BinaryClientFormatterSinkProvider();
+                    var serverProvider = new BinaryServerFormatterSinkProvider {TypeFilterLevel = TypeFilterLevel.Full};
                     var serverChannel = new IpcChannel(p, clientProvider, serverProvider);
                     ChannelServices.RegisterChannel(serverChannel, false);
                 }

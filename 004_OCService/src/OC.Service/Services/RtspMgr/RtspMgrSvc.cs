@@ -9,7 +9,6 @@ using OCService.Services.DataStore;
 using OCService.Services.DataStore.Types.Entities;
 using OCService.Services.Mapper;
 using OCService.Services.RtspMgr.Types;
-using OCService.Types;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

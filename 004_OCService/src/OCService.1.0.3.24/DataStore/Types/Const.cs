@@ -36,6 +36,12 @@ namespace OCService.Services.DataStore.Types
 		#region Public Properties
 
 		/// <summary>
+		/// The shared data folder on Windows; elsewhere, where that is the read-only /usr/share, the user's local data folder.
+		/// </summary>
+		private static readonly string AppDataDir = Environment.GetFolderPath(Path.DirectorySeparatorChar == '\\'
+			? Environment.SpecialFolder.CommonApplicationData : Environment.SpecialFolder.LocalApplicationData);
+
+		/// <summary>
 		/// The server port.
 		/// </summary>
 		public static readonly ushort Port = Properties.Settings.Default.PostgreSqlPort;
@@ -58,14 +64,12 @@ namespace OCService.Services.DataStore.Types
 		/// <summary>
 		/// The path to the empty <see cref="Database"/> database.
 		/// </summary>
-		public static readonly string EmptyDatabasePath = Path.Combine(Utils.BaseDir(), @"Dependencies\Postgresql\database\empty.dump");
+		public static readonly string EmptyDatabasePath = Path.Combine(Utils.BaseDir(), "Dependencies", "Postgresql", "database", "empty.dump");
 
 		/// <summary>
 		/// The path to store <see cref="Database"/> database information.
 		/// </summary>
-		public static readonly string DataPath = Path.Combine(
-			Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-			Properties.Settings.Default.PostgreSqlRelDir);
+		public static readonly string DataPath = Path.Combine(AppDataDir, Properties.Settings.Default.PostgreSqlRelDir.Replace('\\', Path.DirectorySeparatorChar));
 
 		/// <summary>
 		/// Database backup directory.

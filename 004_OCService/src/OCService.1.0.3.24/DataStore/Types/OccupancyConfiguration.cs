@@ -27,6 +27,9 @@ namespace OCService.Services.DataStore.Types
 				provider: NpgsqlServices.Instance);
 
 			SetDefaultConnectionFactory(new NpgsqlConnectionFactory());
+
+			// The schema comes from empty.dump and UpgradeDb; Entity Framework neither creates nor checks it.
+			SetDatabaseInitializer<OccupancyContext>(null);
 		}
 
 		#endregion

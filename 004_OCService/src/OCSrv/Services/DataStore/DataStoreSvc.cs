@@ -59,7 +59,7 @@ namespace OCService.Services.DataStore
         NpgsqlConnection.ClearAllPools();
 
         await Init();
-        await Utils.RunProcess(exec: PgCtl, args: $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port}\" start");
+        await Utils.RunProcess(filename: PgCtl, arguments: $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" start");
 
         using (OccupancyContext ctx = new OccupancyContext(validate: false))
         {
@@ -95,7 +95,7 @@ namespace OCService.Services.DataStore
         _pruneCts.Cancel();
         await _pruneTask;
 
-        await Utils.RunProcess(exec: PgCtl, args: $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port}\" stop");
+        await Utils.RunProcess(filename: PgCtl, arguments: $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port}\" stop");
 
         NpgsqlConnection.ClearAllPools();
         _latestLogs.Clear();
@@ -122,9 +122,9 @@ namespace OCService.Services.DataStore
         {
           Directory.CreateDirectory(Const.DataPath);
           await Utils.RunProcess(InitDb, $"--pgdata=\"{Const.DataPath}\" --encoding=utf8 --username=postgres --auth=trust");
-          await Utils.RunProcess(PgCtl, $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port}\" start");
+          await Utils.RunProcess(PgCtl, $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" start");
           await Utils.RunProcess(CreateDb, $"--host=\"localhost\" --port={Const.Port} --username=postgres --owner=postgres --template=template0 occupancycounter");
-          await Utils.RunProcess(PgRestore, $"--port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{Const.EmptyDatabasePath}\"");
+          await Utils.RunProcess(PgRestore, $"--host=\"localhost\" --port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{Const.EmptyDatabasePath}\"");
         }
         catch (Exception e)
         {
@@ -203,7 +203,7 @@ AND sub.""row_num"" > 1;
 
       try
       {
-        success = await Utils.RunProcess(exec: PgDump, args: $"--port={Const.Port} --username=postgres --format=c --dbname=occupancycounter --file=\"{path}\"");
+        success = await Utils.RunProcess(filename: PgDump, arguments: $"--port={Const.Port} --username=postgres --format=c --dbname=occupancycounter --file=\"{path}\"");
       }
       catch (Exception e)
       {
@@ -229,7 +229,7 @@ AND sub.""row_num"" > 1;
 
       try
       {
-        success = await Utils.RunProcess(exec: PgRestore, args: $"--port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{path}\"");
+        success = await Utils.RunProcess(filename: PgRestore, arguments: $"--port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{path}\"");
       }
       catch (Exception e)
       {

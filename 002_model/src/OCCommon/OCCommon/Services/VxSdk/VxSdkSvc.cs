@@ -9,6 +9,8 @@ using System.Runtime.Caching;
 using System.Threading;
 using System.Threading.Tasks;
 using VxSdkNet;
+using Filters = VxSdkNet.Filters;
+using Results = VxSdkNet.Results;
 
 namespace OCCommon.Services.VxSdk
 {
@@ -144,6 +146,11 @@ namespace OCCommon.Services.VxSdk
                 else
                 {
                     result = await Run(() => system.Login(info.Username, info.Password), true);
+                }
+
+                if (result.IsSuccessful())
+                {
+                    return (true, (await Run(() => system.Currentuser, true))?.Name);
                 }
             }
             else

@@ -1,12 +1,9 @@
 using Microsoft.Win32;
 using OCCommon.Extensions;
-using OCCommon.WebServer;
-using OCCommon.Services.WebServer;
 using OCCommon.Services.WebServer.Types;
 using OCCommon.Services.WebServer.Types.Requests;
 using OCCommon.Services.WebServer.Types.Responses;
 using OCPlugin.Events;
-using OCPlugin.Properties;
 using Pelco.Phoenix.Common.Events;
 using Pelco.Phoenix.Common.Extensions;
 using Pelco.Phoenix.Common.Types;

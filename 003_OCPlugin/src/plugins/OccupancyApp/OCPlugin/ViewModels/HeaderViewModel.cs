@@ -1,6 +1,5 @@
 using OCCommon;
 using OCCommon.Extensions;
-using Pelco.Phoenix.Common.Pdk;
 using Prism.Commands;
 
 namespace OCPlugin.ViewModels

@@ -2,7 +2,7 @@ namespace OCService.Services.DataStore.Types
 {
 	using AutoMapper;
 	using Entities;
-	using OCCommon.Services.Remoting.Types;
+	using ServiceActionTypes = OCCommon.Services.Remoting.Types.ServiceActionTypes;
 	using Dto = OCCommon.Services.Remoting.Types.Dto;
 	using Response = OCCommon.Services.WebServer.Types.Responses;
 

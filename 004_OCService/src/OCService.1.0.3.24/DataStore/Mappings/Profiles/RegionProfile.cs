@@ -2,8 +2,8 @@ namespace OCService.Services.DataStore.Types
 {
 	using AutoMapper;
 	using Entities;
-	using OCCommon.Services.Remoting.Types;
-	using OCCommon.Services.WebServer.Types;
+	using ServiceActionTypes = OCCommon.Services.Remoting.Types.ServiceActionTypes;
+	using Responses = OCCommon.Services.WebServer.Types.Responses;
 	using Dto = OCCommon.Services.Remoting.Types.Dto;
 
 	/// <summary>

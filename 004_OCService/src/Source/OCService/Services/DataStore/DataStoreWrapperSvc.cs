@@ -6,8 +6,8 @@ namespace OCService.Services.DataStore
     using OCCommon.Services.Remoting.Types.ServiceActionTypes;
     using OCCommon.Services.VxSdk;
     using OCCommon.Services.VxSdk.Types;
-    using OCService.Services.DataStore.Types.Entities;
-    using OCService.Services.Mapper;
+    using global::OCService.Services.DataStore.Types.Entities;
+    using global::OCService.Services.Mapper;
     using System;
     using System.Collections.Generic;
     using System.Linq;

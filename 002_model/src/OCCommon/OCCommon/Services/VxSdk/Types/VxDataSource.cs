@@ -10,7 +10,7 @@ namespace OCCommon.Services.VxSdk.Types
     public class VxDataSource
     {
         private readonly DataSource _dataSource;
-        public Primitives.DataSourceTypes Type => _dataSource.Type;
+        public Primitives.DataSourceTypes Type => (Primitives.DataSourceTypes)_dataSource.Type;
         public int Number => _dataSource.Number;
         public string Name => _dataSource.Name;
         public string DeviceId => _dataSource.HostDevice?.Id;

@@ -9,6 +9,7 @@ using OCService.Services.DataStore;
 using OCService.Services.DataStore.Types.Entities;
 using OCService.Services.WebServer;
 using OCService.Services.WebServer.Types;
+using Const = OCService.Services.WebServer.Types.Const;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -212,6 +213,34 @@ namespace OCService.Services.ServiceMgr.Types
         public VideoXpertDto GetVideoXpert()
         {
             return TskExtensions.RunSync(_wrapper.GetVideoXpert);
+        }
+        public bool CanLogin(VideoXpertItem videoXpertItem)
+        {
+            return TskExtensions.RunSync(() => _vxSdk.CanLoginWithRole(ToVxInfo(videoXpertItem))).Item1;
+        }
+        public bool IsVxCompatible(VideoXpertItem videoXpertItem)
+        {
+            return TskExtensions.RunSync(() => _vxSdk.GetVxVersion(ToVxInfo(videoXpertItem))) >= new Version(3, 11);
+        }
+        private static VxInfo ToVxInfo(VideoXpertItem item)
+        {
+            return new VxInfo { Host = item.Host, Port = (ushort)item.Port, Username = item.Username, Password = item.Password };
+        }
+        public IEnumerable<CameraAssociation> GetCameraAssociations()
+        {
+            return TskExtensions.RunSync(async () =>
+            {
+                var associations = new List<CameraAssociation>();
+                foreach (var device in await _vxSdk.GetDevicesWithUnidirectionalLineCounters())
+                {
+                    associations.Add(new CameraAssociation
+                    {
+                        Camera = new CameraItem { VxDeviceId = device.DeviceId, Name = device.Name, Host = device.Host, Port = device.Port },
+                        Counters = (await device.GetUnidirectionalLineCounters()).Select(c => new CounterItem(c.Id, c.Name)).ToList()
+                    });
+                }
+                return associations;
+            });
         }
         public bool DeleteAllData()
         {

@@ -7,7 +7,6 @@ using OCCommon.Services.WebServer.Types;
 using OCCommon.Services.WebServer.Types.Requests;
 using OCCommon.Services.WebServer.Types.Responses;
 using OCService.Services.DataStore.Types.Entities;
-using OCService.Services.VxSdk.Types;
 using OCService.Services.WebServer.Types;
 using System;
 using System.Net.Http.Headers;

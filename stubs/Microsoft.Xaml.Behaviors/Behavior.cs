@@ -1,0 +1,30 @@
+// Stand-in for Microsoft.Xaml.Behaviors.Wpf's Behavior<T>: attaches to and detaches from one element.
+using System.Windows;
+
+namespace Microsoft.Xaml.Behaviors
+{
+    public abstract class Behavior<T> : DependencyObject where T : DependencyObject
+    {
+        protected T AssociatedObject { get; private set; }
+
+        public void Attach(DependencyObject associatedObject)
+        {
+            AssociatedObject = (T) associatedObject;
+            OnAttached();
+        }
+
+        public void Detach()
+        {
+            OnDetaching();
+            AssociatedObject = null;
+        }
+
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+    }
+}
