@@ -22,10 +22,10 @@ namespace OCService
         public Bootstrapper()
         {
             var path        = Environment.GetEnvironmentVariable("PATH");
-            var subpartPath = new[] {Path.Combine(Utils.BaseDir(), "Dependencies\\Postgresql\\bin")};
+            var subpartPath = new[] {Path.Combine(Utils.BaseDir(), "Dependencies", "Postgresql", "bin")};
 
             // ReSharper disable once AssignNullToNotNullAttribute
-            Environment.SetEnvironmentVariable("PATH", string.Join(";", subpartPath) + ";" + path + ";");
+            Environment.SetEnvironmentVariable("PATH", string.Join(Path.PathSeparator.ToString(), subpartPath) + Path.PathSeparator + path + Path.PathSeparator);
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainUnhandledException;
         }
 

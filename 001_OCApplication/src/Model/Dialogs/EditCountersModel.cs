@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Dranetia.Phoenix.Common.Extensions.CollectionExtensions;
+using Pelco.Phoenix.Common.Extensions.CollectionExtensions;
 using OCApplication.Collections;
 using OCApplication.Dialogs.Types;
 using OCApplication.Models;

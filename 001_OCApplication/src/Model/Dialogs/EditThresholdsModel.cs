@@ -6,7 +6,7 @@ using OCApplication.Models;
 using OCCommon.Extensions;
 using OCCommon.Services.Remoting.Types;
 using Prism.Mvvm;
-using Dranetia.Phoenix.Common.Extensions.CollectionExtensions;
+using Pelco.Phoenix.Common.Extensions.CollectionExtensions;
 
 namespace OCApplication.Dialogs.Models
 {

@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Dranetia.Phoenix.Common.Themes;
+using Pelco.Phoenix.Common.Themes;
 
 namespace OCApplication.Controls
 {

@@ -104,7 +104,7 @@ namespace OCApplication.ViewModels
 
         private async Task GetRegions()
         {
-            var regions = await _sharedObject.ServiceActions.GetAllRegionsAsync();
+            var regions = await Task.Run(() => _sharedObject.ServiceActions.GetRegions());
 
             _regions.Clear();
             _regions.AddRange(regions);
@@ -189,9 +189,9 @@ namespace OCApplication.ViewModels
         }
         private async void OnOpenWebPage()
         {
-            var port = await _sharedObject.ServiceActions.GetApiPortAsync();
+            var port = await Task.Run(() => _sharedObject.ServiceActions.GetWebAppPort());
 
-            var qs = $"http://localhost:{port}/OccupancyManager/?id={Model.Region.Id}";
+            var qs = $"http://localhost:{port}/web/region/?region_id={Model.Region.Id}";
             System.Diagnostics.Process.Start(qs);
         }
 

@@ -53,6 +53,7 @@ namespace OCApplication.ViewModels
 
         private async Task Init()
         {
+            await GetClientObject();
         }
 
         public override void OnNavigatedTo(NavigationContext navigationContext)

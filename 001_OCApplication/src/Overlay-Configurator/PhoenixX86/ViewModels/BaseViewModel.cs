@@ -8,7 +8,7 @@ using OCApplication.Views;
 using OCCommon.Services.Remoting;
 using OCCommon.Services.Remoting.Types;
 
-using Dranetia.Phoenix.Common.Dialogs;
+using Pelco.Phoenix.Common.Dialogs;
 
 using Prism.Events;
 using Prism.Ioc;

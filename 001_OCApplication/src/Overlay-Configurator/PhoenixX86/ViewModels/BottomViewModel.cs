@@ -35,6 +35,7 @@ namespace OCApplication.ViewModels
 
             Aggregator.GetEvent<CanPrimaryEvent>().Subscribe(OnCanPrimaryEvent, ThreadOption.UIThread, true);
             Aggregator.GetEvent<NavigateBack>().Subscribe(OnNavigateBack, ThreadOption.UIThread, true);
+            Aggregator.GetEvent<LoginEvent>().Subscribe(e => { if (!e.IsLoggedIn) OnNavigateBack(); }, ThreadOption.UIThread, true);
 
             Version = Utils.GetExecutingAssembly().GetName().Version.ToString();
         }

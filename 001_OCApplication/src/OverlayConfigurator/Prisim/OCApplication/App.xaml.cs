@@ -1,12 +1,13 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Dranetia.Phoenix.Common.Themes;
+using Pelco.Phoenix.Common.Themes;
 
 using NLog;
 
 using OCApplication.Views;
 
+using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Unity;
 

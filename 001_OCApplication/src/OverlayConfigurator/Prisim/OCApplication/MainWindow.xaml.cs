@@ -2,7 +2,7 @@ using Prism.Regions;
 using System.Windows;
 using NLog;
 using OCApplication.Views;
-using Dranetia.Phoenix.Common.Dialogs;
+using Pelco.Phoenix.Common.Dialogs;
 
 namespace OCApplication
 {

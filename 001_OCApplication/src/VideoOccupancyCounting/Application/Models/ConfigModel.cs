@@ -4,6 +4,7 @@ using OCCommon.Extensions;
 using OCCommon.Services.Remoting.Types;
 using OCCommon.Services.Remoting.Types.Dto;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
+using Pelco.Phoenix.Common.Extensions.CollectionExtensions;
 using Prism.Mvvm;
 using System;
 using System.Linq;

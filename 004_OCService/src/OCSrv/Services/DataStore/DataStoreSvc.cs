@@ -59,7 +59,7 @@ namespace OCService.Services.DataStore
         NpgsqlConnection.ClearAllPools();
 
         await Init();
-        await Utils.RunProcess(filename: PgCtl, arguments: $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" start");
+        await Utils.RunProcess(filename: PgCtl, arguments: $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" --log=\"{Path.Combine(Const.DataPath, "postgresql.log")}\" start");
 
         using (OccupancyContext ctx = new OccupancyContext(validate: false))
         {
@@ -122,7 +122,7 @@ namespace OCService.Services.DataStore
         {
           Directory.CreateDirectory(Const.DataPath);
           await Utils.RunProcess(InitDb, $"--pgdata=\"{Const.DataPath}\" --encoding=utf8 --username=postgres --auth=trust");
-          await Utils.RunProcess(PgCtl, $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" start");
+          await Utils.RunProcess(PgCtl, $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" --log=\"{Path.Combine(Const.DataPath, "postgresql.log")}\" start");
           await Utils.RunProcess(CreateDb, $"--host=\"localhost\" --port={Const.Port} --username=postgres --owner=postgres --template=template0 occupancycounter");
           await Utils.RunProcess(PgRestore, $"--host=\"localhost\" --port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{Const.EmptyDatabasePath}\"");
         }

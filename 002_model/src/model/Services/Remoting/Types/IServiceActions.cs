@@ -73,6 +73,9 @@ namespace OCCommon.Services.Remoting.Types
 
         VideoXpertDto GetVideoXpert();
 
+        /// <summary>The VideoXpert the service works with.</summary>
+        VideoXpertItem LastWorkingVxItem { get; }
+
         ushort GetWebAppPort();
 
         void Init();

@@ -127,6 +127,7 @@ namespace OCService.Services.ServiceMgr.Types
         public void Restart()
         {
             RestartRequested?.Invoke(this, EventArgs.Empty);
+            TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => !_dataStore.IsStarted, TimeSpan.FromSeconds(30));
             TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
         }
 
@@ -214,6 +215,9 @@ namespace OCService.Services.ServiceMgr.Types
         {
             return TskExtensions.RunSync(_wrapper.GetVideoXpert);
         }
+        public VideoXpertItem LastWorkingVxItem => GetVideoXpert() is VideoXpertDto vx
+            ? new VideoXpertItem { Host = vx.Host, Port = vx.Port, Username = vx.Username, Password = vx.Password }
+            : null;
         public bool CanLogin(VideoXpertItem videoXpertItem)
         {
             return TskExtensions.RunSync(() => _vxSdk.CanLoginWithRole(ToVxInfo(videoXpertItem))).Item1;
@@ -248,6 +252,7 @@ namespace OCService.Services.ServiceMgr.Types
             if (result)
             {
                 RestartRequested?.Invoke(this, EventArgs.Empty);
+                TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => !_dataStore.IsStarted, TimeSpan.FromSeconds(30));
                 TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
             }
 

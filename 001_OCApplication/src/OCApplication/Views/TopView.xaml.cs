@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace OCApplication.Views
+{
+    internal partial class TopView : UserControl
+    {
+        public TopView()
+        {
+            InitializeComponent();
+        }
+    }
+}
