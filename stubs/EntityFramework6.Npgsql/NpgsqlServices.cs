@@ -30,7 +30,7 @@ namespace Npgsql
 		protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
 		{
 			var cmd = new NpgsqlCommand();
-			cmd.CommandText = new SqlGen { Cmd = cmd, Manifest = providerManifest }.Tree(commandTree);
+			cmd.CommandText = new SqlGen { Cmd = cmd }.Tree(commandTree);
 			foreach (var p in commandTree.Parameters)
 				cmd.Parameters.Add(new NpgsqlParameter { ParameterName = p.Key });
 			return CreateCommandDefinition(cmd);
@@ -43,7 +43,6 @@ namespace Npgsql
 		private const string Xml = "<ProviderManifest Namespace='Npgsql' xmlns='http://schemas.microsoft.com/ado/2006/04/edm/providermanifest'><Types>" +
 			"<Type Name='uuid' PrimitiveTypeKind='Guid'/><Type Name='bool' PrimitiveTypeKind='Boolean'/>" +
 			"<Type Name='int4' PrimitiveTypeKind='Int32'/><Type Name='int8' PrimitiveTypeKind='Int64'/>" +
-			"<Type Name='bytea' PrimitiveTypeKind='Binary'><FacetDescriptions><MaxLength DefaultValue='2147483647' Constant='true'/><FixedLength DefaultValue='false' Constant='true'/></FacetDescriptions></Type>" +
 			"<Type Name='text' PrimitiveTypeKind='String'><FacetDescriptions><MaxLength DefaultValue='1073741823' Constant='true'/>" +
 			"<Unicode DefaultValue='true' Constant='true'/><FixedLength DefaultValue='false' Constant='true'/></FacetDescriptions></Type>" +
 			"<Type Name='timestamp' PrimitiveTypeKind='DateTime'><FacetDescriptions><Precision Minimum='0' Maximum='6' DefaultValue='6' Constant='false'/></FacetDescriptions></Type>" +
@@ -52,6 +51,8 @@ namespace Npgsql
 		public Manifest() : base(XmlReader.Create(new StringReader(Xml))) { }
 
 		protected override XmlReader GetDbInformation(string informationType) => throw new NotSupportedException(informationType);
+
+		public override bool SupportsInExpression() => true;
 
 		public override TypeUsage GetEdmType(TypeUsage storeType) =>
 			TypeUsage.CreateDefaultTypeUsage(((PrimitiveType)storeType.EdmType).GetEdmPrimitiveType());
@@ -67,7 +68,6 @@ namespace Npgsql
 	internal class SqlGen
 	{
 		public NpgsqlCommand Cmd;
-		public DbProviderManifest Manifest;
 
 		public string Tree(DbCommandTree tree)
 		{
@@ -98,7 +98,7 @@ namespace Npgsql
 			? st.Members.OfType<EdmProperty>().SelectMany(m => m.TypeUsage.EdmType is StructuralType ? Paths(m.TypeUsage).Select(p => m.Name + "." + p) : new[] { m.Name }).ToArray()
 			: new[] { "C" };
 
-		private string Sides(params DbExpressionBinding[] bs) => string.Join(", ", bs.SelectMany(b => Paths(b.VariableType)
+		private static string Sides(params DbExpressionBinding[] bs) => string.Join(", ", bs.SelectMany(b => Paths(b.VariableType)
 			.Select(p => $"{Q(b.VariableName)}.{Q(p)} AS {Q(b.VariableName + "." + p)}")));
 
 		private string Cols(DbExpression e, string prefix = "") => e is DbNewInstanceExpression n && n.ResultType.EdmType is RowType row
@@ -120,32 +120,21 @@ namespace Npgsql
 					return $"SELECT {Cols(p.Projection)} FROM {Sub(p.Input)}";
 				case DbSortExpression s:
 					return $"SELECT * FROM {Sub(s.Input)}" + Keys(s.SortOrder);
-				case DbSkipExpression k:
-					return $"SELECT * FROM {Sub(k.Input)}" + Keys(k.SortOrder) + " OFFSET " + E(k.Count);
 				case DbLimitExpression l:
-					return (l.Argument is DbSortExpression || l.Argument is DbSkipExpression ? Rel(l.Argument) : $"SELECT * FROM ({Rel(l.Argument)}) AS \"L\"") + " LIMIT " + E(l.Limit);
+					return (l.Argument is DbSortExpression ? Rel(l.Argument) : $"SELECT * FROM ({Rel(l.Argument)}) AS \"L\"") + " LIMIT " + E(l.Limit);
 				case DbDistinctExpression d:
 					return $"SELECT DISTINCT * FROM ({Rel(d.Argument)}) AS \"D\"";
 				case DbJoinExpression j:
 					var kind = j.ExpressionKind == DbExpressionKind.LeftOuterJoin ? "LEFT" : j.ExpressionKind == DbExpressionKind.FullOuterJoin ? "FULL" : "INNER";
 					return $"SELECT {Sides(j.Left, j.Right)} FROM {Sub(j.Left)} {kind} JOIN {Sub(j.Right)} ON {E(j.JoinCondition)}";
-				case DbCrossJoinExpression c:
-					return $"SELECT {Sides(c.Inputs.ToArray())} FROM " + string.Join(" CROSS JOIN ", c.Inputs.Select(Sub));
-				case DbApplyExpression a:
-					var outer = a.ExpressionKind == DbExpressionKind.OuterApply;
-					return $"SELECT {Sides(a.Input, a.Apply)} FROM {Sub(a.Input)} {(outer ? "LEFT" : "CROSS")} JOIN {Sub(a.Apply, "LATERAL ")}" + (outer ? " ON TRUE" : "");
-				case DbUnionAllExpression u:
-					return $"({Rel(u.Left)}) UNION ALL ({Rel(u.Right)})";
 				case DbNewInstanceExpression n:
 					return string.Join(" UNION ALL ", n.Arguments.Select(a => "SELECT " + Cols(a)));
 			}
 			throw new NotSupportedException(e.ExpressionKind.ToString());
 		}
 
-		private string Sub(DbExpressionBinding b) => Sub(b, "");
-
-		private string Sub(DbExpressionBinding b, string lateral) =>
-			(b.Expression is DbScanExpression s && lateral == "" ? Q(s.Target.Schema) + "." + Q(s.Target.Table) : lateral + "(" + Rel(b.Expression) + ")") + " AS " + Q(b.VariableName);
+		private string Sub(DbExpressionBinding b) =>
+			(b.Expression is DbScanExpression s ? Q(s.Target.Schema) + "." + Q(s.Target.Table) : "(" + Rel(b.Expression) + ")") + " AS " + Q(b.VariableName);
 
 		private string Path(DbExpression e, string path) => e is DbPropertyExpression p
 			? Path(p.Instance, p.Property.Name + (path == null ? "" : "." + path))
@@ -181,19 +170,10 @@ namespace Npgsql
 					return $"({E(n.Argument)} IS NULL)";
 				case DbIsEmptyExpression x:
 					return $"(NOT EXISTS ({Rel(x.Argument)}))";
-				case DbElementExpression x:
-					return $"({Rel(x.Argument)})";
 				case DbInExpression i:
 					return $"({E(i.Item)} IN ({string.Join(", ", i.List.Select(E))}))";
 				case DbCaseExpression c:
 					return "CASE" + string.Concat(c.When.Select((w, i) => $" WHEN {E(w)} THEN {E(c.Then[i])}")) + $" ELSE {E(c.Else)} END";
-				case DbCastExpression c:
-					return $"CAST({E(c.Argument)} AS {Manifest.GetStoreType(c.ResultType).EdmType.Name})";
-				case DbArithmeticExpression a:
-					if (a.ExpressionKind == DbExpressionKind.UnaryMinus)
-						return $"(-{E(a.Arguments[0])})";
-					var ar = new[] { DbExpressionKind.Plus, DbExpressionKind.Minus, DbExpressionKind.Multiply, DbExpressionKind.Divide, DbExpressionKind.Modulo };
-					return $"({E(a.Arguments[0])} {"+-*/%"[Array.IndexOf(ar, a.ExpressionKind)]} {E(a.Arguments[1])})";
 			}
 			throw new NotSupportedException(e.ExpressionKind.ToString());
 		}

@@ -71,7 +71,11 @@ namespace Microsoft.Owin.Hosting
                 });
             }
 
-            public void Dispose() => _listener.Close();
+            public void Dispose()
+            {
+                _listener.Stop();
+                _listener.Close();
+            }
         }
     }
 }

@@ -1,9 +1,14 @@
 // Stands for Microsoft.AspNet.WebApi.Owin: UseWebApi hands each request (with its OWIN context and user) to
 // Web API's HttpServer and writes back its response; GetOwinContext gives a controller the OWIN context.
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
 using System.Web.Http.Routing;
 using Microsoft.Owin;
 
@@ -15,6 +20,7 @@ namespace Owin
 
         public static IAppBuilder UseWebApi(this IAppBuilder app, HttpConfiguration configuration)
         {
+            configuration.Services.Replace(typeof(IAssembliesResolver), new LoadableAssembliesResolver());
             var server = new HttpMessageInvoker(new HttpServer(configuration));
 
             return app.Use(async (ctx, next) =>
@@ -52,6 +58,18 @@ namespace Owin
                     await ctx.Response.OutputStream.WriteAsync(body, 0, body.Length);
                 }
             });
+        }
+
+        // Controllers are looked for only in assemblies whose types load: under Mono the WPF stand-ins' types don't.
+        private class LoadableAssembliesResolver : IAssembliesResolver
+        {
+            public ICollection<Assembly> GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies().Where(Loads).ToList();
+
+            private static bool Loads(Assembly assembly)
+            {
+                try { return assembly.GetTypes() != null; }
+                catch (Exception) { return false; }
+            }
         }
     }
 }

@@ -126,6 +126,7 @@ namespace OCTests
             };
             psi.EnvironmentVariables["XDG_DATA_HOME"] = dir;
             var service = Process.Start(psi);
+            bool postgresStopped;
             try
             {
                 var registry = new UnityContainerExtension(new UnityContainer());
@@ -140,6 +141,9 @@ namespace OCTests
                 var actions = shared.ServiceActions;
 
                 Assert.True(actions.Ping());
+                Assert.Equal(5443, actions.GetWebAppPort());
+                actions.AddUpdateVideoXpert(new VideoXpertItem { Host = "localhost", Port = 443, Username = "admin", Password = "pw" });
+                Assert.Equal("pw", actions.GetVideoXpert().Password);
                 var region = actions.AddUpdateRegion(new RegionItem { Name = "Hall", MaxOccupancy = 10 });
                 region.Name = "Lobby";
                 actions.AddUpdateRegion(region);
@@ -158,13 +162,17 @@ namespace OCTests
                 actions.AddUpdateRegion(new RegionItem { Name = "Hall" });
                 Assert.True(actions.DeleteAllData());
                 Assert.Empty(actions.GetRegions());
+                Assert.Null(actions.GetVideoXpert());
             }
             finally
             {
                 Process.Start("kill", "-TERM " + service.Id).WaitForExit();
-                service.WaitForExit(60000);
+                if (!service.WaitForExit(60000))
+                    service.Kill();
+                postgresStopped = !File.Exists(Path.Combine(dir, "Dranetia", "OccupancyCounter", "Postgresql", "postmaster.pid"));
                 Directory.Delete(dir, true);
             }
+            Assert.True(postgresStopped);
         }
     }
 }

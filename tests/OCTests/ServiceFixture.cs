@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using OCService;
 using OCService.Properties;
 using OCService.Services.DataStore;
@@ -9,10 +11,10 @@ using Xunit;
 namespace OCTests
 {
     // The service as Bootstrapper builds it, with its own PostgreSQL started once (DataStoreSvc.Start) on a fresh
-    // data folder and ports of its own, so a service started by a test (defaults 55432, 5443) does not clash.
+    // data folder and free ports, so a service started by a test (defaults 55432, 5443) does not clash.
     public class ServiceFixture : IDisposable
     {
-        public const ushort PostgreSqlPort = 55433, WebAppPort = 55443;
+        public static readonly ushort PostgreSqlPort = FreePort(), WebAppPort = FreePort();
 
         public readonly string DataDir = Path.Combine(Path.GetTempPath(), "ocdata-" + Guid.NewGuid());
 
@@ -30,6 +32,15 @@ namespace OCTests
         public IContainerProvider Container { get; }
 
         internal IDataStoreSvc DataStore => Container.Resolve<IDataStoreSvc>();
+
+        private static ushort FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return (ushort)port;
+        }
 
         public void Dispose()
         {

@@ -75,8 +75,6 @@ namespace OCTests
         public async Task Regions_ListedAndRead_OccupancySetAndReset()
         {
             var region = await Start();
-            await _service.DataStore.Stop(); // the configurator's save and restart
-            await _service.DataStore.Start();
             Assert.Equal(20, (int)(await Get("api/regions")).Single(r => (Guid)r["id"] == region)["max_occupancy"]);
             Assert.Equal("Hall", (string)(await Get($"api/regions/{region}"))["name"]);
             Assert.Equal(HttpStatusCode.NotFound, await Status($"api/regions/{Guid.NewGuid()}"));

@@ -19,8 +19,6 @@ using OCCommon.Services.Remoting.Types.ServiceActionTypes;
 using OCCommon.Services.VxSdk;
 using OCCommon.Services.VxSdk.Types;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("OCTests")]
-
 namespace OCService.Services.RtspMgr
 {
     internal class RtspMgrSvc : IRtspMgrSvc

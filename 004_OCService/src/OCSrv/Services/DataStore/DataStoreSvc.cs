@@ -203,7 +203,7 @@ AND sub.""row_num"" > 1;
 
       try
       {
-        success = await Utils.RunProcess(filename: PgDump, arguments: $"--port={Const.Port} --username=postgres --format=c --dbname=occupancycounter --file=\"{path}\"");
+        success = await Utils.RunProcess(filename: PgDump, arguments: $"--host=\"localhost\" --port={Const.Port} --username=postgres --format=c --dbname=occupancycounter --file=\"{path}\"");
       }
       catch (Exception e)
       {
@@ -229,7 +229,7 @@ AND sub.""row_num"" > 1;
 
       try
       {
-        success = await Utils.RunProcess(filename: PgRestore, arguments: $"--port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{path}\"");
+        success = await Utils.RunProcess(filename: PgRestore, arguments: $"--host=\"localhost\" --port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{path}\"");
       }
       catch (Exception e)
       {
@@ -868,6 +868,8 @@ AND sub.""row_num"" > 1;
       {
         if (!delete)
         {
+          //a region's first log is cached on its next read, with its region
+          if (entity.Region == null && !_latestLogs.ContainsKey(latestRegionId.Value)) return;
           _latestLogs.AddOrUpdate(latestRegionId.Value, entity, (g, storedEntity) =>
           {
             //since we're not loading navigation
