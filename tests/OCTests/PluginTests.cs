@@ -58,18 +58,7 @@ namespace OCTests
         [Fact]
         public async Task ApiClient_Regions_LiveOccupancy_SetAndReset_Logs()
         {
-            var vxFile = Path.Combine(Path.GetTempPath(), "vx-plugin-" + Guid.NewGuid() + ".json");
-            File.WriteAllText(vxFile, "{Host:'localhost',Port:443,Users:[{Name:'admin',Password:'pw',Roles:[{Name:'administrator'}]}]}");
-            Environment.SetEnvironmentVariable("VXSDK_STANDIN_FILE", vxFile);
-            var vx = _service.Container.Resolve<IVxSdkSvc>();
-            await vx.Logout();
-            await vx.Login(new VxInfo { Host = "localhost", Port = 443, Username = "admin", Password = "pw" });
-            var wrapper = _service.Container.Resolve<IDataStoreWrapperSvc>();
-            var region = (await wrapper.AddUpdateRegion(new RegionItem { Name = "Lobby", MaxOccupancy = 30 })).Id.Value;
-            await wrapper.AddUpdateOccupancyLog(region, new OccupancyLogItem(4, 6, 2, true));
-            await wrapper.AddUpdateCounters(region, new CameraItem { VxDeviceId = "cam", Name = "Cam", Host = "localhost", Port = 80 },
-                new[] { new CounterItem("in", "In") }, true);
-            await _service.Container.Resolve<IWebServerSvc>().Start();
+            var region = await _service.StartWithRegion("Lobby", 30, new OccupancyLogItem(4, 6, 2, true));
             var api = new OCApiSvc();
             var from = DateTime.UtcNow.AddMinutes(-1);
 

@@ -2,9 +2,14 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
+using OCCommon.Services.Remoting.Types.ServiceActionTypes;
+using OCCommon.Services.VxSdk;
+using OCCommon.Services.VxSdk.Types;
 using OCService;
 using OCService.Properties;
 using OCService.Services.DataStore;
+using OCService.Services.WebServer;
 using Prism.Ioc;
 using Xunit;
 
@@ -32,6 +37,26 @@ namespace OCTests
         public IContainerProvider Container { get; }
 
         internal IDataStoreSvc DataStore => Container.Resolve<IDataStoreSvc>();
+
+        // Logged in to a VX stand-in with user admin/pw, a region enrolled as the configurator enrolls it, and the web
+        // server started as ServiceMgrSvc starts it.
+        internal async Task<Guid> StartWithRegion(string name, int maxOccupancy, OccupancyLogItem log)
+        {
+            var vxFile = Path.Combine(Path.GetTempPath(), "vx-" + Guid.NewGuid() + ".json");
+            File.WriteAllText(vxFile, "{Host:'localhost',Port:443,Users:[{Name:'admin',Password:'pw',Roles:[{Name:'administrator'}]}]}");
+            Environment.SetEnvironmentVariable("VXSDK_STANDIN_FILE", vxFile);
+            var vx = Container.Resolve<IVxSdkSvc>();
+            await vx.Logout();
+            await vx.Login(new VxInfo { Host = "localhost", Port = 443, Username = "admin", Password = "pw" });
+
+            var wrapper = Container.Resolve<IDataStoreWrapperSvc>();
+            var region = (await wrapper.AddUpdateRegion(new RegionItem { Name = name, MaxOccupancy = maxOccupancy })).Id.Value;
+            await wrapper.AddUpdateOccupancyLog(region, log);
+            await wrapper.AddUpdateCounters(region, new CameraItem { VxDeviceId = "cam", Name = "Cam", Host = "localhost", Port = 80 },
+                new[] { new CounterItem("in", "In") }, true);
+            await Container.Resolve<IWebServerSvc>().Start();
+            return region;
+        }
 
         private static ushort FreePort()
         {

@@ -29,23 +29,9 @@ namespace OCTests
 
         public WebServerTests(ServiceFixture service) => _service = service;
 
-        // The service logged in to a VX stand-in with user admin/pw, a region enrolled as the configurator enrolls it,
-        // and the web server started as ServiceMgrSvc starts it.
         private async Task<Guid> Start(bool login = true)
         {
-            var vxFile = Path.Combine(Path.GetTempPath(), "vx-web-" + Guid.NewGuid() + ".json");
-            File.WriteAllText(vxFile, "{Host:'localhost',Port:443,Users:[{Name:'admin',Password:'pw',Roles:[{Name:'administrator'}]}]}");
-            Environment.SetEnvironmentVariable("VXSDK_STANDIN_FILE", vxFile);
-            var vx = _service.Container.Resolve<IVxSdkSvc>();
-            await vx.Logout();
-            await vx.Login(new VxInfo { Host = "localhost", Port = 443, Username = "admin", Password = "pw" });
-
-            var wrapper = _service.Container.Resolve<IDataStoreWrapperSvc>();
-            var region = (await wrapper.AddUpdateRegion(new RegionItem { Name = "Hall", MaxOccupancy = 20 })).Id.Value;
-            await wrapper.AddUpdateOccupancyLog(region, new OccupancyLogItem(3, 5, 2, true));
-            await wrapper.AddUpdateCounters(region, new CameraItem { VxDeviceId = "cam", Name = "Cam", Host = "localhost", Port = 80 },
-                new[] { new CounterItem("in", "In") }, true);
-            await _service.Container.Resolve<IWebServerSvc>().Start();
+            var region = await _service.StartWithRegion("Hall", 20, new OccupancyLogItem(3, 5, 2, true));
             if (login) Assert.Equal(HttpStatusCode.OK, (await Post("api/auth/login", "{username:'admin',password:'pw'}")).StatusCode);
             return region;
         }
