@@ -140,7 +140,11 @@ namespace Npgsql
 			? Path(p.Instance, p.Property.Name + (path == null ? "" : "." + path))
 			: Q(((DbVariableReferenceExpression)e).VariableName) + "." + Q(path ?? "C");
 
-		private static readonly string[] Ops = { "=", "<>", "<", ">", "<=", ">=" };
+		private static readonly System.Collections.Generic.Dictionary<DbExpressionKind, string> Ops = new System.Collections.Generic.Dictionary<DbExpressionKind, string>
+		{
+			[DbExpressionKind.Equals] = "=", [DbExpressionKind.NotEquals] = "<>", [DbExpressionKind.LessThan] = "<",
+			[DbExpressionKind.GreaterThan] = ">", [DbExpressionKind.LessThanOrEquals] = "<=", [DbExpressionKind.GreaterThanOrEquals] = ">="
+		};
 
 		public string E(DbExpression e)
 		{
@@ -158,8 +162,7 @@ namespace Npgsql
 				case DbVariableReferenceExpression _:
 					return Path(e, null);
 				case DbComparisonExpression c:
-					var op = new[] { DbExpressionKind.Equals, DbExpressionKind.NotEquals, DbExpressionKind.LessThan, DbExpressionKind.GreaterThan, DbExpressionKind.LessThanOrEquals, DbExpressionKind.GreaterThanOrEquals };
-					return $"({E(c.Left)} {Ops[Array.IndexOf(op, c.ExpressionKind)]} {E(c.Right)})";
+					return $"({E(c.Left)} {Ops[c.ExpressionKind]} {E(c.Right)})";
 				case DbAndExpression a:
 					return $"({E(a.Left)} AND {E(a.Right)})";
 				case DbOrExpression o:

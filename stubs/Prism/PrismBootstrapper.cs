@@ -4,6 +4,7 @@ using System.Windows;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Regions;
 using Unity;
 
 namespace Prism.Unity
@@ -34,7 +35,7 @@ namespace Prism.Unity
         }
     }
 
-    internal static partial class PrismInitializer
+    internal static class PrismInitializer
     {
         public static IContainerExtension CreateContainer(System.Action<IContainerRegistry> registerTypes, System.Action<IModuleCatalog> configureCatalog)
         {
@@ -45,12 +46,10 @@ namespace Prism.Unity
             container.RegisterInstance<IModuleCatalog>(catalog);
             container.RegisterSingleton<IModuleManager, ModuleManager>();
             container.RegisterSingleton<IEventAggregator, EventAggregator>();
-            RegisterRegionTypes(container);
+            container.RegisterSingleton<IRegionManager, RegionManager>();
             registerTypes(container);
             configureCatalog(catalog);
             return container;
         }
-
-        static partial void RegisterRegionTypes(IContainerRegistry registry);
     }
 }

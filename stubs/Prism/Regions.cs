@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Prism.Ioc;
-using Prism.Regions;
 using Unity;
 
 namespace Prism.Regions
@@ -128,13 +127,5 @@ namespace Prism.Ioc
     {
         public static void RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null) =>
             registry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
-    }
-}
-
-namespace Prism.Unity
-{
-    internal static partial class PrismInitializer
-    {
-        static partial void RegisterRegionTypes(IContainerRegistry registry) => registry.RegisterSingleton<IRegionManager, RegionManager>();
     }
 }

@@ -9,8 +9,6 @@ using OCCommon.Services.Remoting.Types.Dto;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
 using OCCommon.Services.Rtsp;
 using OCCommon.Services.Rtsp.Types;
-using OCCommon.Services.VxSdk;
-using OCCommon.Services.VxSdk.Types;
 using OCService.Services.DataStore;
 using OCService.Services.DataStore.Types;
 using OCService.Services.RtspMgr;
@@ -42,15 +40,9 @@ namespace OCTests
         {
             var info = NewEndpoint();
             var device = Guid.NewGuid().ToString();
-            var vxFile = Path.Combine(Dir, device + ".json");
-            File.WriteAllText(vxFile, "{Host:'localhost',Port:443,Users:[{Name:'admin',Password:'pw',Roles:[{Name:'administrator'}]}],Devices:[{Id:'" + device +
-                "',Name:'Cam',Type:'camera',State:'online',DataSources:[{Id:'m',Type:'Metadata',AnalyticsEnabled:true,DataInterfaces:[{RenderType:'Metadata',DataEndpoint:'" +
-                info.Endpoint + "'}]}]}]}");
-            Environment.SetEnvironmentVariable("VXSDK_STANDIN_FILE", vxFile);
             Environment.SetEnvironmentVariable("VXSDK_EVENTS_FILE", Events);
-            var vx = _service.Container.Resolve<IVxSdkSvc>();
-            await vx.Logout();
-            await vx.Login(new VxInfo { Host = "localhost", Port = 443, Username = "admin", Password = "pw" });
+            await _service.LoginToVx("[{Id:'" + device + "',Name:'Cam',Type:'camera',State:'online',DataSources:[{Id:'m',Type:'Metadata'," +
+                "AnalyticsEnabled:true,DataInterfaces:[{RenderType:'Metadata',DataEndpoint:'" + info.Endpoint + "'}]}]}]");
 
             var region = (await Wrapper.AddUpdateRegion(new RegionItem { Name = "Hall", MaxOccupancy = 20 })).Id.Value;
             await Wrapper.AddUpdateOccupancyLog(region, new OccupancyLogItem(0, 0, 0, true));

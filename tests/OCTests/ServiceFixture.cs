@@ -38,17 +38,22 @@ namespace OCTests
 
         internal IDataStoreSvc DataStore => Container.Resolve<IDataStoreSvc>();
 
-        // Logged in to a VX stand-in with user admin/pw, a region enrolled as the configurator enrolls it, and the web
-        // server started as ServiceMgrSvc starts it.
-        internal async Task<Guid> StartWithRegion(string name, int maxOccupancy, OccupancyLogItem log)
+        // Logs the service in to a VX stand-in with user admin/pw and these devices (a JSON array).
+        internal async Task LoginToVx(string devices = "[]")
         {
             var vxFile = Path.Combine(Path.GetTempPath(), "vx-" + Guid.NewGuid() + ".json");
-            File.WriteAllText(vxFile, "{Host:'localhost',Port:443,Users:[{Name:'admin',Password:'pw',Roles:[{Name:'administrator'}]}]}");
+            File.WriteAllText(vxFile, "{Host:'localhost',Port:443,Users:[{Name:'admin',Password:'pw',Roles:[{Name:'administrator'}]}],Devices:" + devices + "}");
             Environment.SetEnvironmentVariable("VXSDK_STANDIN_FILE", vxFile);
             var vx = Container.Resolve<IVxSdkSvc>();
             await vx.Logout();
             await vx.Login(new VxInfo { Host = "localhost", Port = 443, Username = "admin", Password = "pw" });
+        }
 
+        // Logged in to the VX stand-in, a region enrolled as the configurator enrolls it, and the web server started
+        // as ServiceMgrSvc starts it.
+        internal async Task<Guid> StartWithRegion(string name, int maxOccupancy, OccupancyLogItem log)
+        {
+            await LoginToVx();
             var wrapper = Container.Resolve<IDataStoreWrapperSvc>();
             var region = (await wrapper.AddUpdateRegion(new RegionItem { Name = name, MaxOccupancy = maxOccupancy })).Id.Value;
             await wrapper.AddUpdateOccupancyLog(region, log);
