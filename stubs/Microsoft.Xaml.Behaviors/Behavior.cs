@@ -1,23 +1,11 @@
-// Stand-in for Microsoft.Xaml.Behaviors.Wpf's Behavior<T>: attaches to and detaches from one element.
+// Stand-in for Microsoft.Xaml.Behaviors.Wpf's Behavior<T>: the base that behaviours derive from.
 using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors
 {
     public abstract class Behavior<T> : DependencyObject where T : DependencyObject
     {
-        protected T AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject associatedObject)
-        {
-            AssociatedObject = (T) associatedObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
+        protected T AssociatedObject { get; }
 
         protected virtual void OnAttached()
         {

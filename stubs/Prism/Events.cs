@@ -2,15 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Prism.Events
 {
     public enum ThreadOption
     {
         PublisherThread,
-        UIThread,
-        BackgroundThread
+        UIThread
     }
 
     public abstract class EventBase
@@ -21,8 +19,6 @@ namespace Prism.Events
         {
             if (option == ThreadOption.UIThread && UiContext != null && SynchronizationContext.Current != UiContext)
                 UiContext.Post(_ => action(), null);
-            else if (option == ThreadOption.BackgroundThread)
-                Task.Run(action);
             else
                 action();
         }

@@ -1,5 +1,5 @@
 // Stand-in for Pelco.Phoenix's ActionDelayer: each Execute postpones the action until calls have paused for the delay;
-// executeFirst also runs the first call of a burst at once; onCallerContext runs the action on the creator's SynchronizationContext.
+// executeFirst also runs the first call of a burst at once.
 using System;
 using System.Threading;
 
@@ -9,7 +9,6 @@ namespace Pelco.Phoenix.Common.Threading
     {
         private readonly TimeSpan _delay;
         private readonly bool _executeFirst;
-        private readonly SynchronizationContext _context;
         private readonly Timer _timer;
         private Action _action;
         private bool _busy;
@@ -18,7 +17,6 @@ namespace Pelco.Phoenix.Common.Threading
         {
             _delay = delay;
             _executeFirst = executeFirst;
-            _context = onCallerContext ? SynchronizationContext.Current : null;
             _timer = new Timer(_ => Run());
         }
 
@@ -34,8 +32,7 @@ namespace Pelco.Phoenix.Common.Threading
                 _busy = true;
                 _timer.Change(_delay, Timeout.InfiniteTimeSpan);
             }
-            if (now != null)
-                Invoke(now);
+            now?.Invoke();
         }
 
         private void Run()
@@ -47,16 +44,7 @@ namespace Pelco.Phoenix.Common.Threading
                 _action = null;
                 _busy = false;
             }
-            if (action != null)
-                Invoke(action);
-        }
-
-        private void Invoke(Action action)
-        {
-            if (_context != null)
-                _context.Post(_ => action(), null);
-            else
-                action();
+            action?.Invoke();
         }
     }
 }

@@ -54,6 +54,14 @@ namespace OCApplication.ViewModels
         private async Task Init()
         {
             await GetClientObject();
+
+            var dto = await Task.Run(() => _sharedObject.ServiceActions.GetVideoXpert());
+            if (dto != null)
+            {
+                Model.Update(dto.ToLoginModel());
+            }
+
+            IsLoaded = true;
         }
 
         public override void OnNavigatedTo(NavigationContext navigationContext)

@@ -50,7 +50,7 @@ namespace OCService.Services.WebServer.Types
             {
                 EnableDefaultFiles = true,
                 RequestPath = new Microsoft.Owin.PathString(@"/web"),
-                FileSystem = new PhysicalFileSystem(Const.HtmlDir),
+                FileSystem = new PhysicalFileSystem("Services/WebServer/Html"),
                 EnableDirectoryBrowsing = false
             };
             

@@ -35,7 +35,7 @@ namespace OCApplication.ViewModels
 
             Aggregator.GetEvent<CanPrimaryEvent>().Subscribe(OnCanPrimaryEvent, ThreadOption.UIThread, true);
             Aggregator.GetEvent<NavigateBack>().Subscribe(OnNavigateBack, ThreadOption.UIThread, true);
-            Aggregator.GetEvent<LoginEvent>().Subscribe(e => { if (!e.IsLoggedIn) OnNavigateBack(); }, ThreadOption.UIThread, true);
+            Aggregator.GetEvent<LoginEvent>().Subscribe(OnLoginEvent, ThreadOption.UIThread, true);
 
             Version = Utils.GetExecutingAssembly().GetName().Version.ToString();
         }
@@ -60,6 +60,12 @@ namespace OCApplication.ViewModels
         }
 
         private void OnNavigateBack() => OnSecondary();
+
+        private void OnLoginEvent(LoginEventArgs args)
+        {
+            if (!args.IsLoggedIn)
+                OnNavigateBack();
+        }
 
         protected override void RaiseCanExecuteChanged()
         {
