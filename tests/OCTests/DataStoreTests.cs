@@ -46,6 +46,28 @@ namespace OCTests
         }
 
         [Fact]
+        public async Task Start_AFailedFirstSetupIsDoneAgainOnTheNextStart()
+        {
+            await _service.DataStore.Stop();
+            Directory.Delete(_service.DataDir, true);
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", "/nonexistent");
+            try
+            {
+                await _service.DataStore.Start();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+            Assert.False(_service.DataStore.IsStarted);
+            Assert.False(Directory.Exists(_service.DataDir));
+
+            await _service.DataStore.Start();
+            Assert.True(_service.DataStore.IsStarted);
+        }
+
+        [Fact]
         public async Task Regions_RenameAndDelete_DeletingTakesThresholds()
         {
             var region = await Wrapper.AddUpdateRegion(new RegionItem { Name = " Hall ", MaxOccupancy = 10 });

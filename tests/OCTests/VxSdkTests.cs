@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using OCCommon;
+using OCCommon.Extensions;
 using OCCommon.Services.Remoting.Types;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
 using OCCommon.Services.VxSdk;
@@ -41,6 +42,15 @@ namespace OCTests
 
         private static IServiceActions Handler(IVxSdkSvc vxSdk) => (IServiceActions)Activator.CreateInstance(
             Type.GetType("OCService.Services.ServiceMgr.Types.ServiceActionHandler, OCService"), vxSdk, null, null);
+
+        [Fact]
+        public async Task ForEachAsync_FailsWhenAnItemFails()
+        {
+            await Assert.ThrowsAsync<InvalidOperationException>(() =>
+                new[] { 1, 2 }.ForEachAsync((Action<int>)(i => throw new InvalidOperationException())));
+            await Assert.ThrowsAsync<InvalidOperationException>(() =>
+                new[] { 1, 2 }.ForEachAsync(i => Task.FromException(new InvalidOperationException())));
+        }
 
         [Fact]
         public async Task CanAuthenticate_ChecksInfoAndCredentials()

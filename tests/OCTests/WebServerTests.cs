@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
 using OCService.Services.DataStore;
 using OCService.Services.ServiceMgr.Types;
+using OCService.Services.WebServer;
 using Const = OCService.Services.WebServer.Types.Const;
 using Prism.Ioc;
 using Xunit;
@@ -106,6 +107,13 @@ namespace OCTests
             Assert.Contains($"/web/images/over-{region}.png", page);
             Assert.Contains("/web/images/come-in.png", page);
             Assert.Equal("image/png", (await _http.GetAsync($"web/images/over-{region}.png")).Content.Headers.ContentType.MediaType);
+        }
+
+        [Fact]
+        public async Task Start_FailsWhileThePortIsTaken()
+        {
+            await _service.Container.Resolve<IWebServerSvc>().Start();
+            await Assert.ThrowsAnyAsync<Exception>(() => new WebServerSvc().Start());
         }
 
         [Fact]

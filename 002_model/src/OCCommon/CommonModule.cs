@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Security;
 using NLog;
 using OCCommon.Services.Crypto;
 using OCCommon.Services.Rtsp;
@@ -16,14 +17,14 @@ namespace OCCommon
 
             public CommonModule()
             {
-                // Prevent SSL Errors
+                // Accept only server certificates without SSL errors
                 ServicePointManager.ServerCertificateValidationCallback += (
                     sender,
                     cert,
                     chain,
                     sslPolicyErrors) =>
                 { 
-                    return true;
+                    return sslPolicyErrors == SslPolicyErrors.None;
                 };
             }
         

@@ -242,7 +242,15 @@ namespace OCApplication.ViewModels
         }
         private async void OnSaveRegion()
         {
-            await Model.Save();
+            try
+            {
+                await Model.Save();
+            }
+            catch (Exception)
+            {
+                ShowDialog("Failure", "Unable to save the region, please try again.");
+                return;
+            }
             Regions.Refresh();
 
             Aggregator.GetEvent<CanPrimaryEvent>().Publish(new WizardEventArgs(true, null));

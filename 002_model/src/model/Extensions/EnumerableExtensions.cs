@@ -15,7 +15,7 @@ namespace OCCommon.Extensions
                 foreach (T item in items)
                 {
                     await sem.WaitAsync();
-                    Task task = Task.Run(() => action(item)).ContinueWith(t => sem.Release());
+                    Task task = Task.Run(() => action(item)).ContinueWith(t => { sem.Release(); t.GetAwaiter().GetResult(); });
                     tasks.Add(task);
                 }
 
@@ -32,7 +32,7 @@ namespace OCCommon.Extensions
                 {
                     await sem.WaitAsync();
                     // Use .ContinueWith() rather than await to release semaphore in case func handles errors internally
-                    Task task = Task.Run(async () => { await func(item); }).ContinueWith(t => sem.Release());
+                    Task task = Task.Run(async () => { await func(item); }).ContinueWith(t => { sem.Release(); t.GetAwaiter().GetResult(); });
                     tasks.Add(task);
                 }
 

@@ -57,5 +57,14 @@ namespace OCService.Properties
                 return ((bool)(this["PreferTcpMetadata"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute(), global::System.Diagnostics.DebuggerNonUserCodeAttribute(), global::System.Configuration.DefaultSettingValueAttribute("<ENCRYPTION_KEY>")]
+        public string EncryptionKey
+        {
+            get
+            {
+                return ((string)(this["EncryptionKey"]));
+            }
+        }
     }
 }

@@ -54,6 +54,7 @@ namespace OCService.Services.WebServer
             catch (Exception ex)
             {
                 Log.Error(ex, "Threw while Start");
+                throw;
             }
         }
         

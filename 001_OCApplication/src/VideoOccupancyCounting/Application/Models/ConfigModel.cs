@@ -181,6 +181,7 @@ namespace OCApplication.Models
 			catch (Exception ex)
 			{
 				Log.Error(ex, "Threw while Save");
+				throw;
 			}
 		}
 

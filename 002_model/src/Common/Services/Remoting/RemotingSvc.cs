@@ -101,7 +101,7 @@ namespace OCCommon.Services.Remoting
                             };
 
                     var clientProvider = new BinaryClientFormatterSinkProvider();
-                    var serverProvider = new BinaryServerFormatterSinkProvider {TypeFilterLevel = TypeFilterLevel.Full};
+                    var serverProvider = new BinaryServerFormatterSinkProvider {TypeFilterLevel = TypeFilterLevel.Low};
                     var serverChannel = new IpcChannel(p, clientProvider, serverProvider);
                     ChannelServices.RegisterChannel(serverChannel, false);
                 }

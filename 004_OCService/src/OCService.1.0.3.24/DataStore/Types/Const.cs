@@ -27,9 +27,9 @@ namespace OCService.Services.DataStore.Types
 		public const string Database = @"occupancycounter";
 
 		/// <summary>
-		/// The encryption key.
+		/// The encryption key, from the settings.
 		/// </summary>
-		public const string EncryptionKey = @"<ENCRYPTION_KEY>";
+		public static string EncryptionKey => Properties.Settings.Default.EncryptionKey;
 
 		#endregion
 
@@ -47,14 +47,14 @@ namespace OCService.Services.DataStore.Types
 		public static readonly ushort Port = Properties.Settings.Default.PostgreSqlPort;
 
 		/// <summary>
-		/// The encryption SQL; the value is passed as parameter @p0.
+		/// The encryption SQL; the value is passed as parameter @p0, the <see cref="EncryptionKey"/> as @p1.
 		/// </summary>
-		public static readonly string EncryptSqlFmt = @"SELECT PGP_SYM_ENCRYPT(@p0, '" + EncryptionKey + @"')::text";
+		public static readonly string EncryptSqlFmt = @"SELECT PGP_SYM_ENCRYPT(@p0, @p1)::text";
 
 		/// <summary>
-		/// The decryption SQL; the value is passed as parameter @p0.
+		/// The decryption SQL; the value is passed as parameter @p0, the <see cref="EncryptionKey"/> as @p1.
 		/// </summary>
-		public static readonly string DecryptSqlFtm = @"SELECT PGP_SYM_DECRYPT(@p0::bytea, '" + EncryptionKey + @"')::text";
+		public static readonly string DecryptSqlFtm = @"SELECT PGP_SYM_DECRYPT(@p0::bytea, @p1)::text";
 
 		/// <summary>
 		/// Postgres connection string.

@@ -229,7 +229,7 @@ namespace OCService.Services.DataStore.Types
 							// database table on next save; which we don't want to happen. Using raw SQL
 							// to decrypt values is required here in order to maintain data integrity.
 							var insert = Const.DecryptSqlFtm;
-							var encrypted = context.Database.SqlQuery<string>(insert, value).FirstOrDefault();
+							var encrypted = context.Database.SqlQuery<string>(insert, value, Const.EncryptionKey).FirstOrDefault();
 							prop.SetValue(entity, encrypted);
 						}
 					}
@@ -265,7 +265,7 @@ namespace OCService.Services.DataStore.Types
 							// database table on next save; which we don't want to happen. Using raw SQL
 							// to encrypt values is required here in order to maintain data integrity.
 							var insert = Const.EncryptSqlFmt;
-							var encrypted = context.Database.SqlQuery<string>(insert, value).FirstOrDefault();
+							var encrypted = context.Database.SqlQuery<string>(insert, value, Const.EncryptionKey).FirstOrDefault();
 							prop.SetValue(entity, encrypted);
 						}
 					}

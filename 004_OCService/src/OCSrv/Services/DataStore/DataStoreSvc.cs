@@ -121,14 +121,21 @@ namespace OCService.Services.DataStore
         try
         {
           Directory.CreateDirectory(Const.DataPath);
-          await Utils.RunProcess(InitDb, $"--pgdata=\"{Const.DataPath}\" --encoding=utf8 --username=postgres --auth=trust");
-          await Utils.RunProcess(PgCtl, $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" --log=\"{Path.Combine(Const.DataPath, "postgresql.log")}\" start");
-          await Utils.RunProcess(CreateDb, $"--host=\"localhost\" --port={Const.Port} --username=postgres --owner=postgres --template=template0 occupancycounter");
-          await Utils.RunProcess(PgRestore, $"--host=\"localhost\" --port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{Const.EmptyDatabasePath}\"");
+          if (!await Utils.RunProcess(InitDb, $"--pgdata=\"{Const.DataPath}\" --encoding=utf8 --username=postgres --auth=trust") ||
+              !await Utils.RunProcess(PgCtl, $"--pgdata=\"{Const.DataPath}\" --options=\"-F -p {Const.Port} -k ''\" --log=\"{Path.Combine(Const.DataPath, "postgresql.log")}\" start") ||
+              !await Utils.RunProcess(CreateDb, $"--host=\"localhost\" --port={Const.Port} --username=postgres --owner=postgres --template=template0 occupancycounter") ||
+              !await Utils.RunProcess(PgRestore, $"--host=\"localhost\" --port={Const.Port} --username=postgres --single-transaction --clean --if-exists --dbname=occupancycounter \"{Const.EmptyDatabasePath}\""))
+          {
+            throw new InvalidOperationException("Unable to set up the database in " + Const.DataPath);
+          }
         }
         catch (Exception e)
         {
           Log.Error(e, "Threw while Init");
+          // Undo the setup, so the next start sets the database up again
+          await Utils.RunProcess(PgCtl, $"--pgdata=\"{Const.DataPath}\" stop");
+          Directory.Delete(Const.DataPath, true);
+          throw;
         }
       }
     }

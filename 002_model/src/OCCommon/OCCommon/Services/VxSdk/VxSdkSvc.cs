@@ -137,7 +137,7 @@ namespace OCCommon.Services.VxSdk
 
             if (info != null && info.IsValid)
             {
-                var system = new VXSystem(info.Host, (int)info.Port, true, VxSdkKey);
+                using var system = new VXSystem(info.Host, (int)info.Port, true, VxSdkKey);
 
                 if (info.AuthToken.IsValid())
                 {
@@ -150,7 +150,9 @@ namespace OCCommon.Services.VxSdk
 
                 if (result.IsSuccessful())
                 {
-                    return (true, (await Run(() => system.Currentuser, true))?.Name);
+                    var name = (await Run(() => system.Currentuser, true))?.Name;
+                    await Run(() => system.Logout(), true);
+                    return (true, name);
                 }
             }
             else
@@ -167,7 +169,7 @@ namespace OCCommon.Services.VxSdk
 
             if (info != null && info.IsValid)
             {
-                var system = new VXSystem(info.Host, (int)info.Port, true, VxSdkKey);
+                using var system = new VXSystem(info.Host, (int)info.Port, true, VxSdkKey);
 
                 if (info.AuthToken.IsValid())
                 {
@@ -186,6 +188,8 @@ namespace OCCommon.Services.VxSdk
                     {
                         result = Results.Value.PERMISSION_ERROR;
                     }
+
+                    await Run(() => system.Logout(), true);
                 }
             }
             else
@@ -202,7 +206,7 @@ namespace OCCommon.Services.VxSdk
 
             if (info != null && info.IsValid)
             {
-                var system = new VXSystem(info.Host, (int)info.Port, true, VxSdkKey);
+                using var system = new VXSystem(info.Host, (int)info.Port, true, VxSdkKey);
                 var result = Results.Value.SESSION_ERROR;
 
                 if (info.AuthToken.IsValid())
@@ -547,7 +551,14 @@ namespace OCCommon.Services.VxSdk
                 return success;
             }
 
-            success = await Run(() => _system.Currentuser) != null;
+            try
+            {
+                success = await Run(() => _system.Currentuser) != null;
+            }
+            catch (Exception)
+            {
+                // Logged by Run: the connection to VX is down
+            }
 
             return success;
         }
@@ -579,6 +590,7 @@ namespace OCCommon.Services.VxSdk
                 catch (Exception ex)
                 {
                     Log.Error(ex, "Threw while executing a VXSDK call");
+                    throw;
                 }
                 finally
                 {

@@ -169,7 +169,10 @@ namespace OCPlugin.ViewModels
 
         private void OnSetOccupancy()
         {
-            OCApi.SetOccupancy(SelectedRegion.Id.Value, SetOccupancyValue.Value);
+            if (SetOccupancyValue.HasValue)
+            {
+                OCApi.SetOccupancy(SelectedRegion.Id.Value, SetOccupancyValue.Value);
+            }
         }
 
         private async Task UpdateLatestLog(RegionResp region)

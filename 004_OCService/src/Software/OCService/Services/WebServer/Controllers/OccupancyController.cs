@@ -40,6 +40,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while GetLogs");
+				return InternalServerError();
 			}
 			return Ok(resp);
 		}
@@ -68,6 +69,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while GetLogs");
+				return InternalServerError();
 			}
 			return Ok(resp);
 		}

@@ -34,6 +34,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while GetRegions");
+				return InternalServerError();
 			}
 			return Ok(resp);
 		}
@@ -61,6 +62,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while GetRegion");
+				return InternalServerError();
 			}
 			return Ok(resp);
 		}
@@ -100,6 +102,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while SetOccupancy");
+				return InternalServerError();
 			}
 
 			return Ok();
@@ -130,6 +133,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while ResetOccupancy");
+				return InternalServerError();
 			}
 
 			return Ok();
@@ -161,6 +165,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while ResetTotals");
+				return InternalServerError();
 			}
 			return Ok(resp);
 		}
