@@ -4,6 +4,7 @@ using System.ServiceProcess;
 using System.Threading.Tasks;
 using NLog;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCService.Services.ServiceMgr;
 using Prism.Ioc;
 
@@ -41,12 +42,12 @@ namespace OCService
             
             LogManager.LoadConfiguration("NLog.config");
             
-            TskExtensions.RunSync(new Func<Task>(_serviceMgr.Start));
+            TaskExtensions.RunSync(new Func<Task>(_serviceMgr.Start));
         }
 
         protected override void OnStop()
         {
-            TskExtensions.RunSync(new Func<Task>(_serviceMgr.Stop));
+            TaskExtensions.RunSync(new Func<Task>(_serviceMgr.Stop));
         }
 
         protected override void Dispose(bool disposing)
@@ -70,7 +71,7 @@ namespace OCService
 
             if (Debugger.IsAttached)
             {
-                TskExtensions.RunSync(new Func<Task>(services[0].OnStartDebug));
+                TaskExtensions.RunSync(new Func<Task>(services[0].OnStartDebug));
             }
             else
             {

@@ -3,6 +3,7 @@ using OCApplication.Dialogs.Types;
 using OCApplication.Models;
 using OCApplication.Types;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using Pelco.Phoenix.Common.Dialogs;
 using Prism.Commands;
 using System;
@@ -49,7 +50,7 @@ namespace OCApplication.Dialogs
 
 		private async Task Init()
 		{
-			await TskExtensions.WaitForTruth(() => Model.IsLoaded, TimeSpan.FromSeconds(30));
+			await TaskExtensions.WaitForTruth(() => Model.IsLoaded, TimeSpan.FromSeconds(30));
 			CheckBoxClicked(null, null);
 		}
 

@@ -8,6 +8,7 @@ using OCApplication.Events;
 using OCApplication.Events.Types;
 using OCApplication.Models;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.Remoting.Types;
 using OCCommon.Services.Remoting.Types.Dto;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
@@ -99,7 +100,7 @@ namespace OCApplication.ViewModels
             await GetClientObject();
             Model.SharedObject = _sharedObject;
 
-            TskExtensions.RunAsync(UpdateLogTask);
+            TaskExtensions.RunAsync(UpdateLogTask);
         }
 
         private async Task GetRegions()
@@ -114,7 +115,7 @@ namespace OCApplication.ViewModels
         {
             base.OnNavigatedTo(navigationContext);
             if (navigationContext.Parameters.TryGetValue(nameof(WizardEventArgs), out WizardEventArgs wea) && wea.Data is VideoXpertItem vxItem
-                && TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () =>
+                && TaskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TaskExtensions.WaitForTruth, () =>
                 {
                     if (_sharedObject != null)
                         return true;

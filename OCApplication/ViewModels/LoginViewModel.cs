@@ -4,6 +4,7 @@ using OCApplication.Events.Types;
 using OCApplication.Extensions;
 using OCApplication.Models;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.Remoting.Types;
 using Pelco.Phoenix.Common.Components;
 using Prism.Commands;
@@ -82,7 +83,7 @@ namespace OCApplication.ViewModels
             _maskedText = maskedText;
             Model.Password = _maskedText.MaskedText;
 
-            var sharedObjectRdy = await TskExtensions.WaitForTruth(()=>
+            var sharedObjectRdy = await TaskExtensions.WaitForTruth(()=>
             {
                 if (_sharedObject != null)
                     return true;
@@ -119,7 +120,7 @@ namespace OCApplication.ViewModels
 
         private async void OnFocus(IInputElement element)
         {
-            await TskExtensions.WaitForTruth(() => IsLoaded, TimeSpan.FromSeconds(30));
+            await TaskExtensions.WaitForTruth(() => IsLoaded, TimeSpan.FromSeconds(30));
 
             System.Windows.Input.Keyboard.Focus(element);
         }

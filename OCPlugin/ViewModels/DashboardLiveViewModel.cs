@@ -1,4 +1,5 @@
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.WebServer.Types.Requests;
 using OCCommon.Services.WebServer.Types.Responses;
 using OCCommon.Services.WebServer.Types;
@@ -34,7 +35,7 @@ namespace OCPlugin.ViewModels
             OnSelectedRegionChanged += SelectedRegionChanged;
             Aggregator.GetEvent<AuthChanged>().Subscribe(OnAuthChanged, ThreadOption.UIThread, true);
 
-            TskExtensions.RunAsync(Init());
+            TaskExtensions.RunAsync(Init());
         }
 
         #region Properties

@@ -1,5 +1,6 @@
 using OCCommon;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.WebServer.Types.Responses;
 using OCPlugin.Events;
 using Prism.Commands;
@@ -29,7 +30,7 @@ namespace OCPlugin.ViewModels
 
             Aggregator.GetEvent<AuthChanged>().Subscribe(OnAuthChanged, ThreadOption.UIThread, true);
 
-            TskExtensions.RunAsync(LoadRegions());
+            TaskExtensions.RunAsync(LoadRegions());
         }
 
         #region Properties
@@ -42,7 +43,7 @@ namespace OCPlugin.ViewModels
 
         private void OnAuthChanged()
         {
-            TskExtensions.RunAsync(LoadRegions());
+            TaskExtensions.RunAsync(LoadRegions());
         }
 
         private async Task LoadRegions()

@@ -18,7 +18,7 @@ namespace OCPlugin.ViewModels
 
         private void OnClose()
         {
-            TskExtensions.RunAsync(Pdk.RequestClose());
+            TaskExtensions.RunAsync(Pdk.RequestClose());
         }
     }
 }

@@ -1,5 +1,6 @@
 using OCCommon;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.WebServer.Types.Responses;
 using OCPlugin.Events;
 using Prism.Commands;
@@ -12,7 +13,7 @@ namespace OCPlugin.ViewModels
     {
         public PrimaryViewModel()
         {
-            TskExtensions.RunAsync(Init());
+            TaskExtensions.RunAsync(Init());
         }
 
         private async Task Init()

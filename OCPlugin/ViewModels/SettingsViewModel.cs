@@ -8,6 +8,7 @@ using System;
 using System.Threading.Tasks;
 using OCPlugin.Types;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 
 namespace OCPlugin.ViewModels
 {
@@ -30,7 +31,7 @@ namespace OCPlugin.ViewModels
 
             Port = 5443;
 
-            TskExtensions.RunAsync(Init());
+            TaskExtensions.RunAsync(Init());
         }
 
         #region Properties
@@ -89,7 +90,7 @@ namespace OCPlugin.ViewModels
 
             Version = Utils.GetExecutingAssembly().GetName().Version.ToString();
 
-            IsLoggedIn = await TskExtensions.WaitForTruth(() => OCApi.IsStarted, TimeSpan.FromDays(365));
+            IsLoggedIn = await TaskExtensions.WaitForTruth(() => OCApi.IsStarted, TimeSpan.FromDays(365));
         }
 
         private void UpdatingChanged()

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.Remoting.Types.Dto;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
 using OCCommon.Services.Rtsp;
@@ -69,7 +70,7 @@ namespace OCTests
             Send(info, Doc(Line("in", 10), Line("out", 4)), Doc(Line("in", 12), Line("out", 4)),
                 Doc(Line("in", 12), Line("out", 5)), Doc(Line("in", 14), Line("out", 5)));
 
-            Assert.True(await TskExtensions.WaitForTruth(() => LogOf(region).TotalIn == 4 && EventLines().Length > events, TimeSpan.FromSeconds(10)));
+            Assert.True(await TaskExtensions.WaitForTruth(() => LogOf(region).TotalIn == 4 && EventLines().Length > events, TimeSpan.FromSeconds(10)));
             await _service.Container.Resolve<IRtspMgrSvc>().Stop();
             var log = LogOf(region);
             Assert.Equal((3, 4L, 1L), (log.Occupancy, log.TotalIn, log.TotalOut));
@@ -84,7 +85,7 @@ namespace OCTests
 
             Send(info, Doc(Line("in", 0), Line("out", 0)), Doc(Line("in", 2)), Doc(Line("out", 5)));
 
-            Assert.True(await TskExtensions.WaitForTruth(() => LogOf(region).TotalOut == 5 && EventLines().Length > events, TimeSpan.FromSeconds(10)));
+            Assert.True(await TaskExtensions.WaitForTruth(() => LogOf(region).TotalOut == 5 && EventLines().Length > events, TimeSpan.FromSeconds(10)));
             await _service.Container.Resolve<IRtspMgrSvc>().Stop();
             Assert.Equal((0, 2L), (LogOf(region).Occupancy, LogOf(region).TotalIn));
             Assert.Contains("occupancy_under", EventLines().Skip(events).Single());
@@ -117,7 +118,7 @@ namespace OCTests
             Send(info, Doc(Line("car", 1, type: "vehicle")),
                 Doc(Line("a", 5), Line("b", 1, kind: "BiDirectional"), Line("c", 2, corr: ""), Line("d", 3, type: "vehicle")));
 
-            Assert.True(await TskExtensions.WaitForTruth(() => received.Count > 0, TimeSpan.FromSeconds(10)));
+            Assert.True(await TaskExtensions.WaitForTruth(() => received.Count > 0, TimeSpan.FromSeconds(10)));
             await rtsp.Stop();
             Assert.Equal("a:5", received.Single().Select(l => $"{l.Id}:{l.Total}").Single());
         }
@@ -134,7 +135,7 @@ namespace OCTests
 
             Send(info, Doc(Line("in", 10)), Doc(Line("in", 12)), Doc(Line("in", 11)), Doc(Line("in", 14), Line("other", 9)));
 
-            Assert.True(await TskExtensions.WaitForTruth(() => deltas.Count == 2, TimeSpan.FromSeconds(10)));
+            Assert.True(await TaskExtensions.WaitForTruth(() => deltas.Count == 2, TimeSpan.FromSeconds(10)));
             await camera.Stop();
             Assert.Equal(new[] { 2, 3 }, deltas);
         }

@@ -48,7 +48,7 @@ namespace OCCommon.Services.Rtsp
             {
                 _info = info;
                 _reconnectCts = new CancellationTokenSource();
-                _reconnectTask = TskExtensions.RunLong(ReconnectTask);
+                _reconnectTask = Extensions.TaskExtensions.RunLong(ReconnectTask);
 
                 var config = new PlayerConfiguration
                 {
@@ -140,7 +140,7 @@ namespace OCCommon.Services.Rtsp
 
         private async Task ReconnectTask()
         {
-            await TskExtensions.ShortcutDelay(TimeSpan.FromSeconds(15), _reconnectCts.Token);
+            await Extensions.TaskExtensions.ShortcutDelay(TimeSpan.FromSeconds(15), _reconnectCts.Token);
 
             // Started and not Receiving means we should attempt to re-establish
             while (!_reconnectCts.IsCancellationRequested)
@@ -150,13 +150,13 @@ namespace OCCommon.Services.Rtsp
                 // In that window of time the connection is attempted it would be ignored in most cases.
                 if (IsStarted && !_isReceiving)
                 {
-                    await TskExtensions.ShortcutDelay(TimeSpan.FromSeconds(15), _reconnectCts.Token);
+                    await Extensions.TaskExtensions.ShortcutDelay(TimeSpan.FromSeconds(15), _reconnectCts.Token);
                     if (IsStarted && !_isReceiving)
                         await TryReconnect();
                 }
                 else
                 {
-                    await TskExtensions.ShortcutDelay(TimeSpan.FromSeconds(1), _reconnectCts.Token);
+                    await Extensions.TaskExtensions.ShortcutDelay(TimeSpan.FromSeconds(1), _reconnectCts.Token);
                 }
             }
         }

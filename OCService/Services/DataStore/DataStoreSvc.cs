@@ -1,6 +1,7 @@
 using Npgsql;
 using NLog;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Types;
 using OCService.Services.DataStore.Types;
 using OCService.Services.DataStore.Types.Entities;
@@ -70,7 +71,7 @@ namespace OCService.Services.DataStore
         await UpgradeDb();
 
         _pruneCts = new CancellationTokenSource();
-        _pruneTask = TskExtensions.RunLong(PruneTask);
+        _pruneTask = TaskExtensions.RunLong(PruneTask);
 
         IsStarted = true;
         Error = string.Empty;
@@ -184,7 +185,7 @@ AND sub.""row_num"" > 1;
 ");
           }
 
-          await TskExtensions.ShortcutDelay(TimeSpan.FromMinutes(value: 15), _pruneCts.Token);
+          await TaskExtensions.ShortcutDelay(TimeSpan.FromMinutes(value: 15), _pruneCts.Token);
         }
       }
       catch (Exception e)

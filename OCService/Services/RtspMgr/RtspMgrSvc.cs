@@ -4,6 +4,7 @@ using OCCommon.Services.Remoting.Types.Dto;
 using OCCommon.Services.Rtsp;
 using OCCommon.Services.ServiceFactory;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Types;
 using OCService.Services.DataStore;
 using OCService.Services.DataStore.Types.Entities;
@@ -111,9 +112,9 @@ namespace OCService.Services.RtspMgr
                 return;
             }
             var regionState = _regionStates.GetOrAdd(lineData.Enrollment.Region.Id!.Value, r => new RegionState());
-            using (TskExtensions.RunSync<Locker>(regionState.Locker.Lock))
+            using (TaskExtensions.RunSync<Locker>(regionState.Locker.Lock))
             {
-                var latestLog = TskExtensions.RunSync<Guid, OccupancyLogEntity>(_dataStore.GetOccupancyLog, lineData.Enrollment.Region.Id!.Value);
+                var latestLog = TaskExtensions.RunSync<Guid, OccupancyLogEntity>(_dataStore.GetOccupancyLog, lineData.Enrollment.Region.Id!.Value);
                 if (latestLog == null)
                 {
                     Log.Debug("Attempt to get the latest log failed");

@@ -1,6 +1,7 @@
 using NLog;
 using OCCommon;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.Remoting;
 using OCCommon.Services.Remoting.Types.Dto;
 using OCCommon.Services.Rtsp.Types;
@@ -79,7 +80,7 @@ namespace OCService.Services.ServiceMgr
             await _remoting.ServerStart(_actionHandler);
 
             _restartCts = new CancellationTokenSource();
-            _restartTask = TskExtensions.RunLong(RestartTask);
+            _restartTask = TaskExtensions.RunLong(RestartTask);
 
             await StartImpl();
         }
@@ -99,7 +100,7 @@ namespace OCService.Services.ServiceMgr
             await LoginToVx();
 
             _restartOnVxConnectCts = new CancellationTokenSource();
-            _restartOnVxConnectTask = TskExtensions.RunLong(RestartOnVxConnectTask);
+            _restartOnVxConnectTask = TaskExtensions.RunLong(RestartOnVxConnectTask);
 
             await _webServer.Start();
             await AddToRtspMgr();
@@ -244,7 +245,7 @@ namespace OCService.Services.ServiceMgr
 
                     if (!_vxSdk.IsLoggedIn)
                     {
-                        await TskExtensions.ShortcutDelay(TimeSpan.FromSeconds(5), _restartOnVxConnectCts.Token);
+                        await TaskExtensions.ShortcutDelay(TimeSpan.FromSeconds(5), _restartOnVxConnectCts.Token);
                     }
                 }
 

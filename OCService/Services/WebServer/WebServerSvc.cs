@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using NLog;
 using Microsoft.Owin.Hosting;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCService.Services.WebServer.Types;
 
 namespace OCService.Services.WebServer
@@ -72,7 +73,7 @@ namespace OCService.Services.WebServer
                 return Task.CompletedTask;
             }
 
-            TskExtensions.RunSync(new Action(_server.Dispose));
+            TaskExtensions.RunSync(new Action(_server.Dispose));
 
             _server = null;
             

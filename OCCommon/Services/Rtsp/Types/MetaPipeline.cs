@@ -49,7 +49,7 @@ namespace OCCommon.Services.Rtsp.Types
             _logDelayer = new Pelco.Phoenix.Common.Threading.ActionDelayer(TimeSpan.FromSeconds(5), true, false);
             _notifyEvent = new System.Threading.AutoResetEvent(false);
             _notifyCts = new System.Threading.CancellationTokenSource();
-            _notifyTask = Extensions.TskExtensions.RunLong(NotifyTask);
+            _notifyTask = Extensions.TaskExtensions.RunLong(NotifyTask);
         }
 
         #endregion

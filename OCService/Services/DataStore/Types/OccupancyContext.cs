@@ -88,7 +88,7 @@ namespace OCService.Services.DataStore.Types
 			// See: https://msdn.microsoft.com/en-us/library/bb896325.aspx
 			// See: https://msdn.microsoft.com/en-us/data/jj592883.aspx?f=255&MSPPError=-2147217396
 			IObjectContextAdapter adapter = this;
-			TskExtensions.WaitForTruth(() => adapter.ObjectContext != null, TimeSpan.FromSeconds(15)).Wait();
+			TaskExtensions.WaitForTruth(() => adapter.ObjectContext != null, TimeSpan.FromSeconds(15)).Wait();
 			adapter.ObjectContext.ObjectMaterialized += ObjectContextObjectMaterialized;
 			adapter.ObjectContext.SavingChanges += ObjectContextSavingChanges;
 		}
@@ -152,7 +152,7 @@ namespace OCService.Services.DataStore.Types
 				// framework raises an exception calling Dispose if the ObjectContext class
 				// is not written to the DbContext derived object.
 				IObjectContextAdapter adapter = this;
-				TskExtensions.WaitForTruth(() => adapter.ObjectContext != null, TimeSpan.FromSeconds(15)).Wait();
+				TaskExtensions.WaitForTruth(() => adapter.ObjectContext != null, TimeSpan.FromSeconds(15)).Wait();
 
 				// Remove event handles.
 				adapter.ObjectContext.ObjectMaterialized -= ObjectContextObjectMaterialized;

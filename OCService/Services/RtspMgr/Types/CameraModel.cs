@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using NLog;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.Rtsp;
 using OCCommon.Services.Rtsp.Types;
 using Prism.Mvvm;
@@ -52,7 +53,7 @@ namespace OCService.Services.RtspMgr.Types
         public async Task Start()
         {
             _queueCts = new CancellationTokenSource();
-            _queueTask = TskExtensions.RunLong(QueueTask);
+            _queueTask = TaskExtensions.RunLong(QueueTask);
 
             _rtsp.IsReceiving += OnIsReceiving;
             _rtsp.MetaReceived += OnMetaReceived;

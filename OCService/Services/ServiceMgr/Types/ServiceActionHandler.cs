@@ -1,5 +1,6 @@
 using NLog;
 using OCCommon.Extensions;
+using TaskExtensions = OCCommon.Extensions.TaskExtensions;
 using OCCommon.Services.Remoting.Types;
 using OCCommon.Services.Remoting.Types.Dto;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
@@ -117,7 +118,7 @@ namespace OCService.Services.ServiceMgr.Types
         }
         public void Init()
         {
-            TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
+            TaskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TaskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
         }
         public bool Ping()
         {
@@ -127,104 +128,104 @@ namespace OCService.Services.ServiceMgr.Types
         public void Restart()
         {
             RestartRequested?.Invoke(this, EventArgs.Empty);
-            TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => !_dataStore.IsStarted, TimeSpan.FromSeconds(30));
-            TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
+            TaskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TaskExtensions.WaitForTruth, () => !_dataStore.IsStarted, TimeSpan.FromSeconds(30));
+            TaskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TaskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
         }
 
         public ThresholdDto AddUpdateThreshold(Guid regionId, ThresholdItem thresholdItem, bool isOver)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateThreshold, regionId, thresholdItem, isOver);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateThreshold, regionId, thresholdItem, isOver);
         }
         public IEnumerable<ThresholdDto> AddUpdateThresholds(Guid regionId, IEnumerable<ThresholdDto> thresholdDtos)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateThresholds, regionId, thresholdDtos);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateThresholds, regionId, thresholdDtos);
         }
         public IEnumerable<ThresholdDto> GetThresholds(Guid regionId)
         {
-            return TskExtensions.RunSync(_wrapper.GetThresholds, regionId);
+            return TaskExtensions.RunSync(_wrapper.GetThresholds, regionId);
         }
         public bool DeleteThresholds(Guid regionId)
         {
-            return TskExtensions.RunSync(_wrapper.DeleteThresholds, regionId);
+            return TaskExtensions.RunSync(_wrapper.DeleteThresholds, regionId);
         }
         public bool DeleteThreshold(Guid thresholdId)
         {
-            return TskExtensions.RunSync(_wrapper.DeleteThreshold, thresholdId);
+            return TaskExtensions.RunSync(_wrapper.DeleteThreshold, thresholdId);
         }
         public bool DeleteCamera(Guid cameraId)
         {
-            return TskExtensions.RunSync(_wrapper.DeleteCamera, cameraId);
+            return TaskExtensions.RunSync(_wrapper.DeleteCamera, cameraId);
         }
 
         public bool AddUpdateCounters(Guid regionId, CameraItem cameraItem, IEnumerable<CounterItem> counterItems, bool isIn)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateCounters, regionId, cameraItem, counterItems, isIn);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateCounters, regionId, cameraItem, counterItems, isIn);
         }
         public IEnumerable<CounterDto> GetCounters(Guid regionId)
         {
-            return TskExtensions.RunSync(_wrapper.GetCounters, regionId);
+            return TaskExtensions.RunSync(_wrapper.GetCounters, regionId);
         }
         public IEnumerable<CounterDto> GetCounters(bool isIn, Guid exceptRegionId)
         {
-            return TskExtensions.RunSync(_wrapper.GetCounters, isIn, exceptRegionId);
+            return TaskExtensions.RunSync(_wrapper.GetCounters, isIn, exceptRegionId);
         }
         public bool DeleteCounters(Guid regionId, bool isIn)
         {
-            return TskExtensions.RunSync(_wrapper.DeleteCounters, regionId, isIn);
+            return TaskExtensions.RunSync(_wrapper.DeleteCounters, regionId, isIn);
         }
         public bool DeleteCounter(Guid counterId)
         {
-            return TskExtensions.RunSync(_wrapper.DeleteCounter, counterId);
+            return TaskExtensions.RunSync(_wrapper.DeleteCounter, counterId);
         }
 
         public RegionDto AddUpdateRegion(RegionItem regionItem)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateRegion, regionItem);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateRegion, regionItem);
         }
         public RegionDto AddUpdateRegion(RegionDto regionDto)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateRegion, regionDto);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateRegion, regionDto);
         }
         public IEnumerable<RegionDto> GetRegions()
         {
-            return TskExtensions.RunSync(_wrapper.GetRegions);
+            return TaskExtensions.RunSync(_wrapper.GetRegions);
         }
         public bool DeleteRegion(Guid regionId)
         {
-            return TskExtensions.RunSync(_wrapper.DeleteRegion, regionId);
+            return TaskExtensions.RunSync(_wrapper.DeleteRegion, regionId);
         }
 
         public OccupancyLogDto AddUpdateOccupancyLog(Guid regionId, OccupancyLogItem logItem)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateOccupancyLog, regionId, logItem);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateOccupancyLog, regionId, logItem);
         }
         public OccupancyLogDto GetOccupancyLog(Guid regionId)
         {
-            return TskExtensions.RunSync(_wrapper.GetOccupancyLog, regionId);
+            return TaskExtensions.RunSync(_wrapper.GetOccupancyLog, regionId);
         }
 
         public VideoXpertDto AddUpdateVideoXpert(VideoXpertItem videoXpertItem)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateVideoXpert, videoXpertItem);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateVideoXpert, videoXpertItem);
         }
         public VideoXpertDto AddUpdateVideoXpert(VideoXpertDto videoXpertDto)
         {
-            return TskExtensions.RunSync(_wrapper.AddUpdateVideoXpert, videoXpertDto);
+            return TaskExtensions.RunSync(_wrapper.AddUpdateVideoXpert, videoXpertDto);
         }
         public VideoXpertDto GetVideoXpert()
         {
-            return TskExtensions.RunSync(_wrapper.GetVideoXpert);
+            return TaskExtensions.RunSync(_wrapper.GetVideoXpert);
         }
         public VideoXpertItem LastWorkingVxItem => GetVideoXpert() is VideoXpertDto vx
             ? new VideoXpertItem { Host = vx.Host, Port = vx.Port, Username = vx.Username, Password = vx.Password }
             : null;
         public bool CanLogin(VideoXpertItem videoXpertItem)
         {
-            return TskExtensions.RunSync(() => _vxSdk.CanLoginWithRole(ToVxInfo(videoXpertItem))).Item1;
+            return TaskExtensions.RunSync(() => _vxSdk.CanLoginWithRole(ToVxInfo(videoXpertItem))).Item1;
         }
         public bool IsVxCompatible(VideoXpertItem videoXpertItem)
         {
-            return TskExtensions.RunSync(() => _vxSdk.GetVxVersion(ToVxInfo(videoXpertItem))) >= new Version(3, 11);
+            return TaskExtensions.RunSync(() => _vxSdk.GetVxVersion(ToVxInfo(videoXpertItem))) >= new Version(3, 11);
         }
         private static VxInfo ToVxInfo(VideoXpertItem item)
         {
@@ -232,7 +233,7 @@ namespace OCService.Services.ServiceMgr.Types
         }
         public IEnumerable<CameraAssociation> GetCameraAssociations()
         {
-            return TskExtensions.RunSync(async () =>
+            return TaskExtensions.RunSync(async () =>
             {
                 var associations = new List<CameraAssociation>();
                 foreach (var device in await _vxSdk.GetDevicesWithUnidirectionalLineCounters())
@@ -248,12 +249,12 @@ namespace OCService.Services.ServiceMgr.Types
         }
         public bool DeleteAllData()
         {
-            bool result = TskExtensions.RunSync(_wrapper.DeleteAllData);
+            bool result = TaskExtensions.RunSync(_wrapper.DeleteAllData);
             if (result)
             {
                 RestartRequested?.Invoke(this, EventArgs.Empty);
-                TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => !_dataStore.IsStarted, TimeSpan.FromSeconds(30));
-                TskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
+                TaskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TaskExtensions.WaitForTruth, () => !_dataStore.IsStarted, TimeSpan.FromSeconds(30));
+                TaskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TaskExtensions.WaitForTruth, () => _dataStore.IsStarted, TimeSpan.FromSeconds(30));
             }
 
             return result;

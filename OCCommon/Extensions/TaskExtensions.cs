@@ -6,7 +6,7 @@ using VxSdkNet.Results;
 
 namespace OCCommon.Extensions
 {
-    public static class TskExtensions
+    public static class TaskExtensions
     {
         public static Task RunLong(Func<Task> func)
         {
@@ -18,9 +18,9 @@ namespace OCCommon.Extensions
             return Task.Factory.StartNew(() => action(), TaskCreationOptions.LongRunning);
         }
 
-        public static void RunSync(this Task tsk)
+        public static void RunSync(this Task task)
         {
-            Task.Run(async () => await tsk).Wait();
+            Task.Run(async () => await task).Wait();
         }
 
         public static void RunSync(Action action)
