@@ -129,7 +129,7 @@ namespace OCCommon.Extensions
     {
         public static bool IsSuccessful(this Value value)
         {
-            return value == Value.Ok || value == Value.receiving_Metadata;
+            return value == Value.SUCCESS || value == Value.receiving_Metadata;
         }
     }
 }

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace VxSdkNet.Results
 {
-    public enum Value { SESSION_ERROR, SUCCESS, Ok = SUCCESS, receiving_Metadata, PERMISSION_ERROR, UNAUTHORIZED }
+    public enum Value { SESSION_ERROR, SUCCESS, receiving_Metadata, PERMISSION_ERROR, UNAUTHORIZED }
 }
 
 namespace VxSdkNet.Filters
@@ -107,7 +107,7 @@ namespace VxSdkNet
 
     public class ObjectLineCounter
     {
-        public enum LineCounterTypes { UNIDIRECTIONAL, Unidirectional = UNIDIRECTIONAL }
+        public enum LineCounterTypes { UNIDIRECTIONAL }
 
         public LineCounterTypes LineCounterType { get; set; }
     }

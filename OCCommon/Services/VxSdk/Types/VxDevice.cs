@@ -58,7 +58,7 @@ namespace OCCommon.Services.VxSdk.Types
                             if (behavior.ObjectLineCounter == null)
                                 continue;
 
-                            if (behavior.ObjectLineCounter.LineCounterType != VxSdkNet.ObjectLineCounter.LineCounterTypes.Unidirectional)
+                            if (behavior.ObjectLineCounter.LineCounterType != VxSdkNet.ObjectLineCounter.LineCounterTypes.UNIDIRECTIONAL)
                                 continue;
                             
                             if (behavior.BehaviorType != VxSdkNet.AnalyticBehavior.AnalyticBehaviorType.OBJECT_LINE_COUNTER)
