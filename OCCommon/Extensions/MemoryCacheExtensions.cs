@@ -6,15 +6,13 @@ namespace OCCommon.Extensions
     {
         public static T Get<T>(this MemoryCache me, string key) where T : class
         {
-            var retVal = me.Get(key) as T;
-            return retVal;
+            return me.Get(key) as T;
         }
 
         public static T AddOrGetExisting<T>(this MemoryCache me, string key, object value,
             CacheItemPolicy policy) where T : class
         {
-            var retVal = me.AddOrGetExisting(key, value, policy) as T;
-            return retVal;
+            return me.AddOrGetExisting(key, value, policy) as T;
         }
     }
 }
