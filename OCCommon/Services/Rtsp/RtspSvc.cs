@@ -54,7 +54,7 @@ namespace OCCommon.Services.Rtsp
                 {
                     Uri = new Uri(_info.Endpoint),
                     TypeFilter = MimeType.ONVIF_APPLICATION,
-                    PipelineFactory = new MetaPipeline(OnMetaReceived)
+                    PipelineFactory = new MetaPipelineFactory(OnMetaReceived)
                 };
 
                 _metaPlayer = new VxMetadataPlayer(config);
@@ -122,7 +122,7 @@ namespace OCCommon.Services.Rtsp
                 {
                     Uri = new Uri(_info.Endpoint),
                     TypeFilter = MimeType.ONVIF_APPLICATION,
-                    PipelineFactory = new MetaPipeline(OnMetaReceived)
+                    PipelineFactory = new MetaPipelineFactory(OnMetaReceived)
                 };
 
                 _metaPlayer = new VxMetadataPlayer(config);

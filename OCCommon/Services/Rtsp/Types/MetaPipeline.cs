@@ -9,11 +9,11 @@ namespace OCCommon.Services.Rtsp.Types
 {
     #region MetaPipelineFactory
 
-    internal class MetaPipeline : IPipelineFactory
+    internal class MetaPipelineFactory : IPipelineFactory
     {
         private readonly Action<XDocument> _callback;
 
-        public MetaPipeline(Action<XDocument> callback)
+        public MetaPipelineFactory(Action<XDocument> callback)
         {
             _callback = callback;
         }
