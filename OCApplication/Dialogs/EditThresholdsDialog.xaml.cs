@@ -40,7 +40,7 @@ namespace OCApplication.Dialogs
 
 			Thresholds = CollectionViewSource.GetDefaultView(Model.Thresholds);
 
-			SizeChanged += EditCountersDialogSizeChanged;
+			SizeChanged += EditThresholdsDialogSizeChanged;
 		}
 
 		private void OnCreateThreshold()
@@ -67,7 +67,7 @@ namespace OCApplication.Dialogs
 			DialogResult = true;
 		}
 
-		private void EditCountersDialogSizeChanged(object sender, SizeChangedEventArgs e)
+		private void EditThresholdsDialogSizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			if (double.IsNaN(thresholdsListView.ActualWidth))
 			{
@@ -78,7 +78,7 @@ namespace OCApplication.Dialogs
 			var w = thresholdsListView.ActualWidth - 10;
 			w -= sv.ComputedVerticalScrollBarVisibility == Visibility.Visible ? 10 : 0;
 			w = Math.Max(0, w);
-			selectedColumn.Width = w;
+			thresholdsColumn.Width = w;
 		}
 	}
 }
