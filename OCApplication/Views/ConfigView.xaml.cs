@@ -45,7 +45,7 @@ namespace OCApplication.Views
             width -= scrollViewer.ComputedVerticalScrollBarVisibility == Visibility.Visible ? 10 : 0;
             width = Math.Max(0, width - 10);
             thresholdColumn.Width = Math.Max(0, width/2.0 - 12.0);
-            thresholdColumn2.Width = Math.Max(0, width/2.0 + 12.0);
+            descriptionColumn.Width = Math.Max(0, width/2.0 + 12.0);
         }
         
     }
