@@ -27,10 +27,10 @@ namespace OCApplication.ViewModels
         public string PrimaryText => FirstScreen ? "Continue" : "Done";
         public string SecondaryText => FirstScreen ? string.Empty : "Back";
 
-        private WizardEventArgs _type;
+        private WizardEventArgs _wizardArgs;
         public BottomViewModel()
         {
-            PrimaryCmd = new DelegateCommand(OnPrimary, () => _type is { Can: true });
+            PrimaryCmd = new DelegateCommand(OnPrimary, () => _wizardArgs is { Can: true });
             SecondaryCmd = new DelegateCommand(OnSecondary);
 
             Aggregator.GetEvent<CanPrimaryEvent>().Subscribe(OnCanPrimaryEvent, ThreadOption.UIThread, true);
@@ -49,13 +49,13 @@ namespace OCApplication.ViewModels
         private void OnSecondary()
         {
             _page--;
-            _type = null;
+            _wizardArgs = null;
             Navigate();
         }
 
-        private void OnCanPrimaryEvent(WizardEventArgs type)
+        private void OnCanPrimaryEvent(WizardEventArgs args)
         {
-            _type = type;
+            _wizardArgs = args;
             RaiseCanExecuteChanged();
         }
 
@@ -79,8 +79,8 @@ namespace OCApplication.ViewModels
 
         private void Navigate()
         {
-            var parameters = new NavigationParameters { { nameof(WizardEventArgs), _type } };
-            _type = null;
+            var parameters = new NavigationParameters { { nameof(WizardEventArgs), _wizardArgs } };
+            _wizardArgs = null;
             RaiseCanExecuteChanged();
 
             if(_page == 0)
