@@ -18,8 +18,8 @@ namespace OCApplication.Extensions
 				return counter;
 			}
 
-			var c = new CounterItem(dto.AnalyticId, dto.Name);
-			var d = new CameraItem
+			var counterItem = new CounterItem(dto.AnalyticId, dto.Name);
+			var cameraItem = new CameraItem
 			{
 				Host = dto.Camera?.Host,
 				Port = dto.Camera?.Port ?? 0,
@@ -27,7 +27,7 @@ namespace OCApplication.Extensions
 				VxDeviceId = dto.Camera?.VxDeviceId
 			};
 
-			counter = new CounterModel(c, d);
+			counter = new CounterModel(counterItem, cameraItem);
 
 			return counter;
 		}

@@ -6,7 +6,7 @@ namespace OCApplication.Extensions
 {
 	internal static class VideoXpertDtoExtensions
 	{
-		public static LoginModel ToLoginModel(this VideoXpertDto dto, bool password = false)
+		public static LoginModel ToLoginModel(this VideoXpertDto dto, bool includePassword = false)
 		{
 			var model = new LoginModel
 			{
@@ -14,7 +14,7 @@ namespace OCApplication.Extensions
 				Port = (ushort)dto.Port,
 				Username = dto.Username
 			};
-			if (password)
+			if (includePassword)
 			{
 				model.Password = dto.Password;
 			}
