@@ -11,11 +11,9 @@ namespace OCApplication.Extensions
 	{
 		public static CounterModel ToModel(this CounterDto dto)
 		{
-			CounterModel counter = null;
-
 			if (dto == null)
 			{
-				return counter;
+				return null;
 			}
 
 			var counterItem = new CounterItem(dto.AnalyticId, dto.Name);
@@ -27,9 +25,7 @@ namespace OCApplication.Extensions
 				VxDeviceId = dto.Camera?.VxDeviceId
 			};
 
-			counter = new CounterModel(counterItem, cameraItem);
-
-			return counter;
+			return new CounterModel(counterItem, cameraItem);
 		}
 	}
 }

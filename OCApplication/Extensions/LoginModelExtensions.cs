@@ -7,14 +7,13 @@ namespace OCApplication.Extensions
 	{
 		public static VideoXpertItem ToVxItem(this LoginModel model)
 		{
-			var item = new VideoXpertItem
+			return new VideoXpertItem
 			{
 				Host = model.Host,
 				Port = model.Port,
 				Username = model.Username,
 				Password = model.Password
 			};
-			return item;
 		}
 	}
 }

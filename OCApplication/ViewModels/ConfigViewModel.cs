@@ -122,7 +122,7 @@ namespace OCApplication.ViewModels
                     return false;
                 }, TimeSpan.FromSeconds(10)))
             {
-                var item = await Task.Run(() => _sharedObject.ServiceActions.AddUpdateVideoXpert(vxItem));
+                await Task.Run(() => _sharedObject.ServiceActions.AddUpdateVideoXpert(vxItem));
             }
             else
             {
