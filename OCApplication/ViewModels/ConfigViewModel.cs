@@ -199,10 +199,7 @@ namespace OCApplication.ViewModels
 
         private void OnEditThresholds()
         {
-            var dlg = new EditThresholdsDialog(new EditThresholdsModel(_sharedObject, Model))
-            {
-
-            };
+            var dlg = new EditThresholdsDialog(new EditThresholdsModel(_sharedObject, Model));
 
             var result = dlg.ShowDialog();
             if (result == true)
