@@ -1,6 +1,7 @@
 using Prism.Regions;
 using System.Windows;
 using NLog;
+using OCApplication.Types;
 using OCApplication.Views;
 using Pelco.Phoenix.Common.Dialogs;
 
@@ -13,9 +14,9 @@ namespace OCApplication
             InitializeComponent();
             LogManager.LoadConfiguration("NLog.config");
             RegionManager.SetRegionManager(this, regionManager);
-            regionManager.RegisterViewWithRegion("TopRegion", typeof(TopView));
-            regionManager.RegisterViewWithRegion("MainRegion", typeof(LoginView));
-            regionManager.RegisterViewWithRegion("BottomRegion", typeof(BottomView));
+            regionManager.RegisterViewWithRegion(Const.TopRegion, typeof(TopView));
+            regionManager.RegisterViewWithRegion(Const.MainRegion, typeof(LoginView));
+            regionManager.RegisterViewWithRegion(Const.BottomRegion, typeof(BottomView));
         }
     }
 }

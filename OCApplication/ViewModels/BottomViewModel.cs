@@ -84,9 +84,9 @@ namespace OCApplication.ViewModels
             RaiseCanExecuteChanged();
 
             if(_page == 0)
-                RegionMgr.RequestNavigate("MainRegion", "LoginView", parameters);
+                RegionMgr.RequestNavigate(Const.MainRegion, "LoginView", parameters);
             else if(_page == 1)
-                RegionMgr.RequestNavigate("MainRegion", "ConfigView", parameters);
+                RegionMgr.RequestNavigate(Const.MainRegion, "ConfigView", parameters);
             else if(_page == 2)
             {
                 _page = 1;
