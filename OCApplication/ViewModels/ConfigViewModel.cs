@@ -192,8 +192,8 @@ namespace OCApplication.ViewModels
         {
             var port = await Task.Run(() => _sharedObject.ServiceActions.GetWebAppPort());
 
-            var qs = $"http://localhost:{port}/web/region/?region_id={Model.Region.Id}";
-            System.Diagnostics.Process.Start(qs);
+            var url = $"http://localhost:{port}/web/region/?region_id={Model.Region.Id}";
+            System.Diagnostics.Process.Start(url);
         }
 
 
