@@ -54,7 +54,7 @@ namespace OCService.Services.DataStore.Types
 		/// <summary>
 		/// The decryption SQL; the value is passed as parameter @p0, the <see cref="EncryptionKey"/> as @p1.
 		/// </summary>
-		public static readonly string DecryptSqlFtm = @"SELECT PGP_SYM_DECRYPT(@p0::bytea, @p1)::text";
+		public static readonly string DecryptSqlFmt = @"SELECT PGP_SYM_DECRYPT(@p0::bytea, @p1)::text";
 
 		/// <summary>
 		/// Postgres connection string.

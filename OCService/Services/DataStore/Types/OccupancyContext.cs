@@ -228,7 +228,7 @@ namespace OCService.Services.DataStore.Types
 							// marked as "Modified" rather than "Unchanged" and updates will be committed to the
 							// database table on next save; which we don't want to happen. Using raw SQL
 							// to decrypt values is required here in order to maintain data integrity.
-							var insert = Const.DecryptSqlFtm;
+							var insert = Const.DecryptSqlFmt;
 							var encrypted = context.Database.SqlQuery<string>(insert, value, Const.EncryptionKey).FirstOrDefault();
 							prop.SetValue(entity, encrypted);
 						}
