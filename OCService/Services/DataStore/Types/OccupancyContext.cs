@@ -228,8 +228,7 @@ namespace OCService.Services.DataStore.Types
 							// marked as "Modified" rather than "Unchanged" and updates will be committed to the
 							// database table on next save; which we don't want to happen. Using raw SQL
 							// to decrypt values is required here in order to maintain data integrity.
-							var insert = Const.DecryptSqlFmt;
-							var encrypted = context.Database.SqlQuery<string>(insert, value, Const.EncryptionKey).FirstOrDefault();
+							var encrypted = context.Database.SqlQuery<string>(Const.DecryptSqlFmt, value, Const.EncryptionKey).FirstOrDefault();
 							prop.SetValue(entity, encrypted);
 						}
 					}
@@ -264,8 +263,7 @@ namespace OCService.Services.DataStore.Types
 							// marked as "Modified" rather than "Unchanged" and updates will be committed to the
 							// database table on next save; which we don't want to happen. Using raw SQL
 							// to encrypt values is required here in order to maintain data integrity.
-							var insert = Const.EncryptSqlFmt;
-							var encrypted = context.Database.SqlQuery<string>(insert, value, Const.EncryptionKey).FirstOrDefault();
+							var encrypted = context.Database.SqlQuery<string>(Const.EncryptSqlFmt, value, Const.EncryptionKey).FirstOrDefault();
 							prop.SetValue(entity, encrypted);
 						}
 					}
