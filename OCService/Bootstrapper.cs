@@ -21,11 +21,11 @@ namespace OCService
 
         public Bootstrapper()
         {
-            var path        = Environment.GetEnvironmentVariable("PATH");
-            var subpartPath = new[] {Path.Combine(Utils.BaseDir(), "Dependencies", "Postgresql", "bin")};
+            var path       = Environment.GetEnvironmentVariable("PATH");
+            var extraPaths = new[] {Path.Combine(Utils.BaseDir(), "Dependencies", "Postgresql", "bin")};
 
             // ReSharper disable once AssignNullToNotNullAttribute
-            Environment.SetEnvironmentVariable("PATH", string.Join(Path.PathSeparator.ToString(), subpartPath) + Path.PathSeparator + path + Path.PathSeparator);
+            Environment.SetEnvironmentVariable("PATH", string.Join(Path.PathSeparator.ToString(), extraPaths) + Path.PathSeparator + path + Path.PathSeparator);
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainUnhandledException;
         }
 

@@ -39,7 +39,7 @@ namespace OCService.Services.WebServer
                 return;
             }
 
-            var startupOptions = string.Format(Const.BaseUriFmt, Const.WebAppPort);
+            var baseUri = string.Format(Const.BaseUriFmt, Const.WebAppPort);
 
             try
             {
@@ -49,7 +49,7 @@ namespace OCService.Services.WebServer
                 
                 _server = await Task.Run(() =>
                 {
-                    return WebApp.Start<Startup>(startupOptions);
+                    return WebApp.Start<Startup>(baseUri);
                 }, tokenSrc.Token);
             }
             catch (Exception ex)

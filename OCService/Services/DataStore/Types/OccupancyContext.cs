@@ -228,8 +228,8 @@ namespace OCService.Services.DataStore.Types
 							// marked as "Modified" rather than "Unchanged" and updates will be committed to the
 							// database table on next save; which we don't want to happen. Using raw SQL
 							// to decrypt values is required here in order to maintain data integrity.
-							var encrypted = context.Database.SqlQuery<string>(Const.DecryptSqlFmt, value, Const.EncryptionKey).FirstOrDefault();
-							prop.SetValue(entity, encrypted);
+							var decrypted = context.Database.SqlQuery<string>(Const.DecryptSqlFmt, value, Const.EncryptionKey).FirstOrDefault();
+							prop.SetValue(entity, decrypted);
 						}
 					}
 				}

@@ -36,7 +36,7 @@ namespace OCService.Services.WebServer.Controllers
 		[Route("login"), HttpPost]
 		public async Task<IHttpActionResult> Login([FromBody] LoginReq request)
 		{
-			IHttpActionResult unauthorized = Unauthorized();
+			IHttpActionResult result = Unauthorized();
 			var success = false;
 
 			if (!request.IsValid())
@@ -61,7 +61,7 @@ namespace OCService.Services.WebServer.Controllers
 				if (success)
 				{
 					SignIn(request.Username);
-					unauthorized = Ok();
+					result = Ok();
 				}
 
 
@@ -76,7 +76,7 @@ namespace OCService.Services.WebServer.Controllers
 				await Logout();
 			}
 
-			return unauthorized;
+			return result;
 		}
 
 		
