@@ -42,12 +42,12 @@ namespace OCService
             
             LogManager.LoadConfiguration("NLog.config");
             
-            TaskExtensions.RunSync(new Func<Task>(_serviceMgr.Start));
+            TaskExtensions.RunSync(_serviceMgr.Start);
         }
 
         protected override void OnStop()
         {
-            TaskExtensions.RunSync(new Func<Task>(_serviceMgr.Stop));
+            TaskExtensions.RunSync(_serviceMgr.Stop);
         }
 
         protected override void Dispose(bool disposing)
@@ -71,7 +71,7 @@ namespace OCService
 
             if (Debugger.IsAttached)
             {
-                TaskExtensions.RunSync(new Func<Task>(services[0].OnStartDebug));
+                TaskExtensions.RunSync(services[0].OnStartDebug);
             }
             else
             {

@@ -73,7 +73,7 @@ namespace OCService.Services.WebServer
                 return Task.CompletedTask;
             }
 
-            TaskExtensions.RunSync(new Action(_server.Dispose));
+            TaskExtensions.RunSync(_server.Dispose);
 
             _server = null;
             
