@@ -58,7 +58,7 @@ namespace OCService.Services.WebServer.Controllers
 				content = content.Replace("[[REGIONS]]", sb.ToString());
 
 				response.Content = new StringContent(content);
-				response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/html");
+				response.Content.Headers.ContentType = new MediaTypeHeaderValue(Const.MimeHtml);
 			}
 			catch (Exception e)
 			{
@@ -110,7 +110,7 @@ namespace OCService.Services.WebServer.Controllers
 				content = content.Replace("[[OVER_IMAGE]]", overPath);
 
 				response.Content = new StringContent(content);
-				response.Content.Headers.ContentType = new MediaTypeHeaderValue("text/html");
+				response.Content.Headers.ContentType = new MediaTypeHeaderValue(Const.MimeHtml);
 
 			}
 			catch (Exception e)
