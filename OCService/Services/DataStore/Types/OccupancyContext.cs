@@ -14,7 +14,7 @@ namespace OCService.Services.DataStore.Types
 	/// </summary>
 	internal class OccupancyContext : DbContext
 	{
-		#region Data Enties
+		#region Data Entities
 
 		/// <summary>
 		/// The threshold table.

@@ -32,7 +32,7 @@ namespace OCService.Services.ServiceMgr.Types
 
         #endregion
 
-        #region Evnt Interface
+        #region Event Interface
         public event EventHandler TestEvent;
         public event EventHandler RestartRequested;
 
