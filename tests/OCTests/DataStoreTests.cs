@@ -96,6 +96,7 @@ namespace OCTests
 
             Assert.True(await Wrapper.AddUpdateCounters(a, camera, counters, true));
             Assert.False(await Wrapper.AddUpdateCounters(a, camera, counters, true));
+            Assert.False(await Wrapper.AddUpdateCounters(Guid.NewGuid(), camera, counters, true));
             Assert.True(await Wrapper.AddUpdateCounters(a, camera, counters.Take(1), false));
             Assert.True(await Wrapper.AddUpdateCounters(b, camera, counters.Take(1), true));
             var inA = await Wrapper.GetCounters(a);

@@ -96,9 +96,23 @@ namespace OCTests
             Assert.Equal(HttpStatusCode.Unauthorized, challenge.StatusCode);
             Assert.Equal("Basic", challenge.Headers.WwwAuthenticate.Single().Scheme);
 
+            _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("admin")));
+            Assert.Equal(HttpStatusCode.Unauthorized, await Status("web/regions"));
             _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:pw")));
             Assert.Contains($"/web/region/?region_id={region}", await _http.GetStringAsync("web/regions"));
             _http.DefaultRequestHeaders.Authorization = null;
+            Assert.Equal(HttpStatusCode.NotFound, await Status($"web/region/?region_id={Guid.NewGuid()}"));
+            Assert.Equal(HttpStatusCode.BadRequest, await Status("web/region/"));
+            var template = Path.Combine(Const.HtmlDir, "template-regions.html");
+            File.Move(template, template + ".away");
+            try
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, await Status("web/regions"));
+            }
+            finally
+            {
+                File.Move(template + ".away", template);
+            }
 
             var image = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
             File.Copy(Path.Combine(Const.HtmlImageDir, "region.png"), image);

@@ -88,6 +88,7 @@ namespace OCService.Services.DataStore
 
                 IEnumerable<CounterEntity> combinedCounters = existingCounters.Concat(newSavedCounterEntities);
                 combinedCounters = combinedCounters.Where(c => !enrolledCounters.Any(ec => c.Id.Value == ec.Id.Value));
+                bool allEnrolled = true;
                 foreach (CounterEntity counterEntity in combinedCounters)
                 {
                     success = await _dataStore.ConnectCounter(regionId, counterEntity.Id.Value);
@@ -95,10 +96,11 @@ namespace OCService.Services.DataStore
                     if (!success)
                     {
                         Log.Warn("Able to save the counter, but couln't enroll it with the region");
+                        allEnrolled = false;
                     }
                 }
 
-                success = combinedCounters.Any();
+                success = allEnrolled && combinedCounters.Any();
             }
             catch (Exception e)
             {
@@ -369,15 +371,16 @@ namespace OCService.Services.DataStore
 
                 IEnumerable<ThresholdEntity> entities = await _dataStore.GetThresholds(predicate);
 
+                bool allDeleted = true;
                 if (entities != null && entities.Any())
                 {
                     foreach (ThresholdEntity entity in entities)
                     {
-                        await _dataStore.SaveEntity(entity, true);
+                        allDeleted &= await _dataStore.SaveEntity(entity, true) != null;
                     }
                 }
 
-                success = entities != null && entities.Any();
+                success = allDeleted && entities != null && entities.Any();
             }
             catch (Exception e)
             {
@@ -397,15 +400,16 @@ namespace OCService.Services.DataStore
 
                 IEnumerable<ThresholdEntity> entities = await _dataStore.GetThresholds(predicate);
 
+                bool allDeleted = true;
                 if (entities != null && entities.Any())
                 {
                     foreach (ThresholdEntity entity in entities)
                     {
-                        await _dataStore.SaveEntity(entity, true);
+                        allDeleted &= await _dataStore.SaveEntity(entity, true) != null;
                     }
                 }
 
-                success = entities != null && entities.Any();
+                success = allDeleted && entities != null && entities.Any();
             }
             catch (Exception e)
             {

@@ -74,9 +74,8 @@ namespace OCService.Services.DataStore.Types
 		/// <summary>
 		/// Database backup directory.
 		/// </summary>
-		public readonly string BackupDir = Path.Combine(
-			Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-			Properties.Settings.Default.DatabaseBackupRelDir);
+		public readonly string BackupDir = Path.Combine(AppDataDir,
+			Properties.Settings.Default.DatabaseBackupRelDir.Replace('\\', Path.DirectorySeparatorChar));
 
 		#endregion
 	}

@@ -119,6 +119,8 @@ namespace OCService.Services.WebServer.Controllers
             catch (Exception ex)
             {
                 Log.Error(ex, "Threw while ChallengeWebUser");
+                usrMsg.StatusCode = HttpStatusCode.Unauthorized;
+                usrMsg.Headers.Add(Const.HeaderWwwAuthenticate, Const.HeaderWwwAuthenticateRealm);
             }
 
             return (retn, usrMsg);

@@ -63,6 +63,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while GetRegions");
+				response = new HttpResponseMessage(HttpStatusCode.InternalServerError);
 			}
 			return response;
 		}
@@ -83,13 +84,13 @@ namespace OCService.Services.WebServer.Controllers
 				if (!request.IsValid())
 				{
 					Log.Debug("Unable to GetRegion, request is invalid");
-					return response;
+					return new HttpResponseMessage(HttpStatusCode.BadRequest);
 				}
 
 				var region = await DataStore.GetRegion(request.RegionId.Value);
 				if (region == null)
 				{
-					return response;
+					return new HttpResponseMessage(HttpStatusCode.NotFound);
 				}
 
 				var rootUrl = "/web/images/";
@@ -116,6 +117,7 @@ namespace OCService.Services.WebServer.Controllers
 			catch (Exception e)
 			{
 				Log.Error(e, "Threw while GetRegion");
+				response = new HttpResponseMessage(HttpStatusCode.InternalServerError);
 			}
 			return response;
 		}
