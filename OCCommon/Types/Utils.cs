@@ -160,14 +160,20 @@ namespace OCCommon.Types
                                 sender,
                                 args) =>
                             {
-                                sb.AppendLine(args.Data);
+                                lock (sb)
+                                {
+                                    sb.AppendLine(args.Data);
+                                }
                             };
             
                             proc.ErrorDataReceived += (
                                 sender,
                                 args) =>
                             {
-                                sb.AppendLine(args.Data);
+                                lock (sb)
+                                {
+                                    sb.AppendLine(args.Data);
+                                }
                             };
         
                             proc.StartInfo = start;
@@ -195,6 +201,9 @@ namespace OCCommon.Types
                                     await Task.Delay(TimeSpan.FromMilliseconds(100));
                                 }
                             }
+
+                            // Wait for the asynchronous readers to deliver the last of the output
+                            proc.WaitForExit();
                             
                             success = exitCode.HasValue && exitCode.Value == 0;
                         }

@@ -4,9 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using NLog;
+using NLog.Targets;
 using OCCommon;
 using OCCommon.Services.Remoting;
 using OCCommon.Services.Remoting.Types.ServiceActionTypes;
+using OCCommon.Types;
 using OCService.Services.DataStore;
 using OCService.Services.DataStore.Types;
 using Prism.Ioc;
@@ -65,6 +68,17 @@ namespace OCTests
 
             await _service.DataStore.Start();
             Assert.True(_service.DataStore.IsStarted);
+        }
+
+        [Fact]
+        public async Task RunProcess_LogsAllTheToolsOutputFromBothStreams()
+        {
+            var target = new MemoryTarget { Layout = "${message}" };
+            LogManager.Configuration.AddRuleForOneLevel(LogLevel.Warn, target, typeof(Utils).FullName);
+            LogManager.ReconfigExistingLoggers();
+
+            Assert.True(await Utils.RunProcess("sh", "-c \"seq 20000; seq 20000 >&2\""));
+            Assert.Equal(40000, target.Logs.Single().Split('\n').Count(l => l.Trim().Length > 0));
         }
 
         [Fact]

@@ -86,6 +86,7 @@ namespace OCCommon.Services.VxSdk
                 {
                     Log.Error($"{result}: Unable to Login to VideoXpert");
                     LoginResult = result.ToString();
+                    system.Dispose();
                     await Logout(true);
                 }
             }
