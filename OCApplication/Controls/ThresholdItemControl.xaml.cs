@@ -70,7 +70,7 @@ namespace OCApplication.Controls
         public int Threshold
         {
             get => _threshold;
-            set => SetProperty(ref _threshold, value);
+            set => SetProperty(ref _threshold, value, () => RaisePropertyChanged(nameof(Description)));
         }
 
         public object OverUnder

@@ -105,6 +105,9 @@ namespace OCApplication.ViewModels
 
         private async Task GetRegions()
         {
+            if (_sharedObject == null)
+                return;
+
             var regions = await Task.Run(() => _sharedObject.ServiceActions.GetRegions());
 
             _regions.Clear();
