@@ -98,7 +98,7 @@ namespace OCPlugin.ViewModels
 
                 Logs.SuspendNotifications();
                 await UpdateLatestLog(region);
-                if (LatestLog != null)
+                if (LatestLog != null && region == SelectedRegion)
                 {
                     if (sequence++ % secSpacing == 0)
                     {

@@ -219,6 +219,10 @@ namespace OCPlugin.ViewModels
             };
 
             var resp = await OCApi.GetOccupancyLogs(req);
+            if (req.RegionId != SelectedRegion?.Id)
+            {
+                return; // The region changed meanwhile; its own update fills the logs
+            }
 
             Logs.SuspendNotifications();
             Logs.Clear();

@@ -53,6 +53,7 @@ namespace OCPlugin.ViewModels
             if (OCApi.IsStarted)
             {
                 var resp = await OCApi.GetRegions();
+                _regions.Clear();
                 _regions.AddRange(resp);
 
                 SelectedRegion = resp.OrderBy(region => region.Name).FirstOrDefault();
