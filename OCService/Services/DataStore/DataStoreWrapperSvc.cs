@@ -301,11 +301,12 @@ namespace OCService.Services.DataStore
                     && ce.Counter.Direction == direction;
                 IEnumerable<CounterEntity> entities = await _dataStore.GetEnrolledCounters(predicate);
 
+                bool allDisconnected = true;
                 if (entities != null)
                 {
                     foreach (CounterEntity entity in entities)
                     {
-                        await _dataStore.DisconnectCounter(regionId, entity.Id.Value);
+                        allDisconnected &= await _dataStore.DisconnectCounter(regionId, entity.Id.Value);
 
                         // Cleanup old counters that are no longer enrolled in anything else
                         await _dataStore.DeleteIfNotEnrolled(entity.Id.Value);
@@ -314,7 +315,7 @@ namespace OCService.Services.DataStore
                     }
                 }
 
-                success = entities?.Any() ?? false;
+                success = allDisconnected && (entities?.Any() ?? false);
             }
             catch (Exception e)
             {
