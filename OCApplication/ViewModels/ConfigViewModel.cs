@@ -118,7 +118,7 @@ namespace OCApplication.ViewModels
         {
             base.OnNavigatedTo(navigationContext);
             if (navigationContext.Parameters.TryGetValue(nameof(WizardEventArgs), out WizardEventArgs wea) && wea.Data is VideoXpertItem vxItem
-                && TaskExtensions.RunSync<Func<bool>, TimeSpan, bool>(TaskExtensions.WaitForTruth, () =>
+                && await TaskExtensions.WaitForTruth(() =>
                 {
                     if (_sharedObject != null)
                         return true;
